@@ -1,0 +1,12 @@
+namespace SelmeTix.Installation
+{
+    /// <summary>
+    /// Whether the installation goes per user or machine wide.
+    /// </summary>
+    public
+    enum InstallationHive
+    {
+        CurrentUser,
+        Machine
+    }
+}

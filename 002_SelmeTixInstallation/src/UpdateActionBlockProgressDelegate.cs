@@ -1,0 +1,9 @@
+namespace SelmeTix.Installation
+{
+    /// <summary>
+    /// Progress within one action block.
+    /// </summary>
+    public
+    delegate
+    void UpdateActionBlockProgressDelegate( string id, string displayName, long currentProgress, long maxProgress );
+}

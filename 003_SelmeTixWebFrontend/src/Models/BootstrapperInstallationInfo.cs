@@ -1,0 +1,7 @@
+namespace SelmeTix.WebFrontend.Models
+{
+    public class BootstrapperInstallationInfo
+    {
+        public string Url { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace SelmeTix.WebFrontend
+{
+    public class ProductFeature
+    {
+        public string Name { get; set; }
+        public string DisplayName { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace SelmeTix.WebFrontend
+{
+    public class ServerUserTokenIdentity
+    {
+        public int UserID { get; set; }
+        public string EncryptedToken { get; set; }
+    }
+}

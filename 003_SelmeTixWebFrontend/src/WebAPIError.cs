@@ -1,0 +1,10 @@
+namespace SelmeTix.WebFrontend
+{
+    public enum WebAPIError
+    {
+        NoError,
+        Connection,
+        InvalidData,
+        Unauthorized
+    }
+}
