@@ -178,7 +178,7 @@ namespace SelmeTix.WebFrontend
             // wrong format.
             switch (ContentType)
             {
-                case WebApiContentType.JSON:
+                case WebApiContentType.Json:
                     try
                     {
                         return JsonDeserializeFromString<T>(objectData);
@@ -208,7 +208,7 @@ namespace SelmeTix.WebFrontend
         {
             switch (ContentType)
             {
-                case WebApiContentType.JSON:
+                case WebApiContentType.Json:
                     try
                     {
                         return JsonDeserializeFromString(objectData);
@@ -236,7 +236,7 @@ namespace SelmeTix.WebFrontend
         {
             switch (ContentType)
             {
-                case WebApiContentType.JSON:
+                case WebApiContentType.Json:
                     return JsonSerializeFromObject(objectData);
 
                 case WebApiContentType.Xml:
@@ -250,7 +250,7 @@ namespace SelmeTix.WebFrontend
         {
             switch (ContentType)
             {
-                case WebApiContentType.JSON:
+                case WebApiContentType.Json:
                     return "application/json";
 
                 case WebApiContentType.Xml:
@@ -269,7 +269,7 @@ namespace SelmeTix.WebFrontend
             string error = "Request failed.";
             switch (ContentType)
             {
-                case WebApiContentType.JSON:
+                case WebApiContentType.Json:
                     try
                     {
                         dynamic jsonResult = null;
