@@ -53,7 +53,7 @@ namespace SelmeTix.WebFrontend
         {
             get
             {
-                return new Uri("https://game-portal.example/");
+                return new Uri(Environment.GetEnvironmentVariable(DefaultBaseUriEnvironmentVariable) ?? "https://game-portal.example/");
             }
         }
 
