@@ -54,8 +54,9 @@ namespace SelmeTix.WebFrontend
 		public CookieToken Token { get; private set; }
 
 		/// <summary>
-		/// Reads the next part. first marks the start of a cookie, whose name is never taken as an
-		/// attribute. Value keeps any quotes it has.
+		/// Reads the next part: NameValuePair or Attribute, and Unknown at the end of the input.
+		/// first marks the start of a cookie, whose name is never taken as an attribute. Value
+		/// keeps any quotes it has.
 		/// </summary>
 		public CookieToken Next(bool first, bool parseResponseCookies)
 		{
@@ -65,6 +66,7 @@ namespace SelmeTix.WebFrontend
 			}
 
 			int start = m_index;
+			bool eof = Eof;
 			while (m_index < m_text.Length && m_text[m_index] != '=' && m_text[m_index] != ';' && m_text[m_index] != ',')
 			{
 				m_index++;
@@ -110,7 +112,7 @@ namespace SelmeTix.WebFrontend
 			}
 
 			SkipWhiteSpace();
-			return isPair ? CookieToken.NameValuePair : CookieToken.Attribute;
+			return eof ? CookieToken.Unknown : (isPair ? CookieToken.NameValuePair : CookieToken.Attribute);
 		}
 
 		/// <summary>

@@ -78,7 +78,8 @@ namespace SelmeTix.Stubs.WebApi
         {
             HttpListenerRequest request = context.Request;
             var query = request.QueryString;
-            string path = request.Url.AbsolutePath.Trim('/').ToLowerInvariant();
+            string rawPath = request.Url.AbsolutePath.Trim('/');
+            string path = rawPath.ToLowerInvariant();
             Cookie loginCookie = request.Cookies[WebAPIClient.ApplicationLoginCookieName];
             JObject account;
             s_sessions.TryGetValue(loginCookie != null ? loginCookie.Value : string.Empty, out account);
@@ -156,9 +157,9 @@ namespace SelmeTix.Stubs.WebApi
                     return new BootstrapperInstallationInfo { Url = "files/" + Uri.EscapeDataString(File.ReadAllText(Path.Combine(s_data, "bootstrapper.txt")).Trim()) };
             }
 
-            if (path.StartsWith("files/") && File.Exists(DataFile(Uri.UnescapeDataString(path.Substring(6)))))
+            if (path.StartsWith("files/") && File.Exists(DataFile(Uri.UnescapeDataString(rawPath.Substring(6)))))
             {
-                return File.ReadAllBytes(DataFile(Uri.UnescapeDataString(path.Substring(6))));
+                return File.ReadAllBytes(DataFile(Uri.UnescapeDataString(rawPath.Substring(6))));
             }
 
             return new StubAnswer(404, "No HTTP resource was found that matches the request URI '" + request.Url + "'.");
