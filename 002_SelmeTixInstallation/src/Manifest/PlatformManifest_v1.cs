@@ -1,4 +1,3 @@
-using SelmeTix.Installation.Manifest.Actions;
 using SelmeTix.Installation.Package;
 using SelmeTix.WebFrontend;
 using System;
@@ -125,8 +124,8 @@ namespace SelmeTix.Installation.Manifest
                         writer.Write(product.Features.Length);
                         foreach (var feature in product.Features)
                         {
-                            writer.Write(feature.ID);
                             writer.Write(feature.DisplayName);
+                            writer.Write(feature.ID);
                             writer.Write(feature.InstallationLevel);
                             writer.Write(feature.Guid.ToByteArray());
 
