@@ -133,7 +133,7 @@ namespace SelmeTix.Installation.Conditional
 
 			// Reading past the end does not fail. Every call made after the end of the stream
 			// returns a fresh EoF token.
-			if (m_rdr.EndOfStream) {
+			if (m_charStack.Count == 0 && m_rdr.EndOfStream) {
 				return new Token(TokenID.EoF, m_column, "", "");
 			}
 			
@@ -450,7 +450,7 @@ namespace SelmeTix.Installation.Conditional
 			string value = m_rawBldr.ToString();
 			// A trailing '.' still makes the token a Float. For example, "5." gives a Float whose
 			// raw text is "5.".
-			return new Token((floatMarker) ? TokenID.Float : TokenID.UnsignedInteger, startColumn, value, value);
+			return new Token((floatMarker) ? TokenID.Double : TokenID.Integer, startColumn, value, value);
 		}
 		
 		/// <summary>

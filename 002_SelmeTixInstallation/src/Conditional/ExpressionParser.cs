@@ -208,8 +208,8 @@ namespace SelmeTix.Installation.Conditional
 					// Parentheses create no node of their own. The inner expression is returned
 					// directly.
 					return expression;
-				case TokenID.UnsignedInteger :
-				case TokenID.Float :
+				case TokenID.Integer :
+				case TokenID.Double :
 				case TokenID.String :
 					return new ASTUnaryNode(ASTNodeID.Constant, token, null);
 				default :

@@ -853,9 +853,9 @@ namespace SelmeTix.Installation.Manifest.Windows
             }
 
             // Check the schedules are valid
-            if ((serviceControl.Start == serviceControl.Stop && serviceControl.Start != ServiceControlSchedule.None) || 
-                (serviceControl.Start != ServiceControlSchedule.None && serviceControl.Stop == ServiceControlSchedule.Both) || 
-                (serviceControl.Stop != ServiceControlSchedule.None && serviceControl.Start == ServiceControlSchedule.Both))
+            if ((serviceControl.Start == serviceControl.Stop && serviceControl.Start != ServiceControlSchedule.Skip) || 
+                (serviceControl.Start != ServiceControlSchedule.Skip && serviceControl.Stop == ServiceControlSchedule.Both) || 
+                (serviceControl.Stop != ServiceControlSchedule.Skip && serviceControl.Start == ServiceControlSchedule.Both))
             {
                 m_manifestErrors.Add(new ManifestError(elem, $"You cannot both start and stop a service at the same time."));
             }
