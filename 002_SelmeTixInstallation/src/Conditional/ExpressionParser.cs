@@ -88,12 +88,9 @@ namespace SelmeTix.Installation.Conditional
 				return null;
 			}
 			
-			// The right operand is parsed with ParseExpression instead of ParseLogicalAnd, so the
-			// right side takes in everything that follows. For example, a || b && c becomes a ||
-			// (b && c), and a < b == c becomes a < (b == c).
 			for (Token token = PeekTokenSkipWhiteSpace(); token.ID == TokenID.LogicalOr; token = PeekTokenSkipWhiteSpace()) {
 				ReadTokenSkipWhiteSpace();
-				ASTNode right = ParseExpression();
+				ASTNode right = ParseLogicalAnd();
 				if (right == null) {
 					return null;
 				}
@@ -114,7 +111,7 @@ namespace SelmeTix.Installation.Conditional
 			
 			for (Token token = PeekTokenSkipWhiteSpace(); token.ID == TokenID.LogicalAnd; token = PeekTokenSkipWhiteSpace()) {
 				ReadTokenSkipWhiteSpace();
-				ASTNode right = ParseExpression();
+				ASTNode right = ParseEqualTo();
 				if (right == null) {
 					return null;
 				}
@@ -135,7 +132,7 @@ namespace SelmeTix.Installation.Conditional
 			
 			for (Token token = PeekTokenSkipWhiteSpace(); IsTokenEqualTo(token); token = PeekTokenSkipWhiteSpace()) {
 				ReadTokenSkipWhiteSpace();
-				ASTNode right = ParseExpression();
+				ASTNode right = ParseLessOrGreaterThan();
 				if (right == null) {
 					return null;
 				}
@@ -156,7 +153,7 @@ namespace SelmeTix.Installation.Conditional
 			
 			for (Token token = PeekTokenSkipWhiteSpace(); IsTokenLessOrGreaterThan(token); token = PeekTokenSkipWhiteSpace()) {
 				ReadTokenSkipWhiteSpace();
-				ASTNode right = ParseExpression();
+				ASTNode right = ParseUnaryNot();
 				if (right == null) {
 					return null;
 				}

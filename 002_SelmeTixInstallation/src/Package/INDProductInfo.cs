@@ -41,21 +41,15 @@ namespace SelmeTix.Installation.Package
         {
             Version = Version.Parse(rdr.ReadString());
             DisplayName = rdr.ReadString();
-            HelpLink = ReadUri(rdr);
+            HelpLink = rdr.ReadUriFromString();
             HelpTelephone = rdr.ReadString();
-            InfoAboutLink = ReadUri(rdr);
-            UpdateInfoLink = ReadUri(rdr);
+            InfoAboutLink = rdr.ReadUriFromString();
+            UpdateInfoLink = rdr.ReadUriFromString();
             Comments = rdr.ReadString();
             Contact = rdr.ReadString();
             Compression = (ProductCompressionType)rdr.ReadByte();
             DefaultHive = (InstallationHive)rdr.ReadByte();
             CompanyName = rdr.ReadString();
-        }
-
-        private static Uri ReadUri(BinaryReader rdr)
-        {
-            string uri = rdr.ReadString();
-            return uri.Length == 0 ? null : new Uri(uri, UriKind.Absolute);
         }
     }
 }
