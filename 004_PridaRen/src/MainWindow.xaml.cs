@@ -51,8 +51,8 @@ namespace PridaRen
                 // shows "Exception".
                 using (RegistryKey registryKeyCBS = Registry.LocalMachine.OpenSubKey(
                     @"SOFTWARE\Microsoft\Windows\CurrentVersion\Component Based Servicing")) {
-                    // Only the presence of the value name matters. Its data is never read.
-                    if (registryKeyCBS.GetValueNames().Contains<string>("RebootPending")) {
+                    // RebootPending is a subkey here, not a value; only its presence matters.
+                    if (registryKeyCBS.GetSubKeyNames().Contains<string>("RebootPending")) {
                         m_txtComponentServicing.Foreground = new SolidColorBrush(Colors.Blue);
                         m_txtComponentServicing.Text = PendingReboot;
                     }
@@ -116,7 +116,7 @@ namespace PridaRen
                 ManagementScope scope = new ManagementScope(@"\\.\ROOT\ccm\ClientSDK");
                 scope.Connect();
                 ManagementClass managementClass = new ManagementClass(scope.Path.Path, "CCM_ClientUtilities", null);
-                ManagementBaseObject managementBaseObject = managementClass.InvokeMethod("DetermineIfRebootPending ", null, null);
+                ManagementBaseObject managementBaseObject = managementClass.InvokeMethod("DetermineIfRebootPending", null, null);
                 
                 try {
                     // The cast unboxes the WMI value, so a missing or non-bool property throws
