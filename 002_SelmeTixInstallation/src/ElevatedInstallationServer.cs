@@ -204,7 +204,7 @@ namespace SelmeTix.Installation
 							m_engine.Logger.WriteInfo(String.Format("Elevated sub-process exited with code {0} before establishing a connection.", proc.ExitCode));
 							// A cancel requested while waiting is reported as UserExit rather than
 							// Error.
-							m_completionState = (cancel.IsCancellationRequested ? MSIErrorCodes.UserExit : MSIErrorCodes.Error);
+							m_completionState = (cancel.IsCancellationRequested ? MSIErrorCodes.UserExit : MSIErrorCodes.Failure);
 							return m_completionState;
 						}
 

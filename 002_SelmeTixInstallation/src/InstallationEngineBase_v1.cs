@@ -563,7 +563,7 @@ namespace SelmeTix.Installation
                 Logger.WriteError("Failed to read entire manifest.");
                 return false;
             }
-            if (m_productInfo.Compression == ManifestCompression.GZip)
+            if (m_productInfo.Compression == ProductCompressionType.GZip)
             {
                 using (MemoryStream outstream = new MemoryStream())
                 {
@@ -595,7 +595,7 @@ namespace SelmeTix.Installation
                     m_productInstallationInfo = currentUserHive.GetProductInstallationInfo(ProductID);
                     // An existing machine-wide installation requires elevation no matter which
                     // hive the new package defaults to.
-                    if (m_productInstallationInfo.ProductInfo.State != ProductRegistryInstallationState.NotInstalled)
+                    if (m_productInstallationInfo.ProductInfo.State != ProductRegistryInstallationState.None)
                     {
                         m_requiresElevation = m_productInstallationInfo.Hive == InstallationHive.Machine;
                     }
@@ -800,7 +800,7 @@ namespace SelmeTix.Installation
             // installation. This keeps upgrade, repair and uninstall working in the same place.
             // InstallationDirectory throws if m_installDir was never created, so
             // CreateDefaultDirectories must have run first.
-            if (m_productInstallationInfo.ProductInfo.State != ProductRegistryInstallationState.NotInstalled)
+            if (m_productInstallationInfo.ProductInfo.State != ProductRegistryInstallationState.None)
             {
                 Hive = m_productInstallationInfo.Hive;
                 SetDefaultHiveDirectories();
@@ -1264,7 +1264,7 @@ namespace SelmeTix.Installation
                 Logger.WriteError("The product is currently in a corrupt, partially installed state.");
                 return MSIErrorCodes.BadConfiguration;
             }
-            if (m_productInstallationInfo.ProductInfo.State == ProductRegistryInstallationState.NotInstalled)
+            if (m_productInstallationInfo.ProductInfo.State == ProductRegistryInstallationState.None)
             {
                 Logger.WriteError("There is no product to update.");
                 return MSIErrorCodes.ProductUninstalled;
@@ -1572,7 +1572,7 @@ namespace SelmeTix.Installation
         /// </summary>
         protected virtual MSIErrorCodes Repair(CancellationToken cancel)
         {
-            if (m_productInstallationInfo.ProductInfo.State == ProductRegistryInstallationState.NotInstalled)
+            if (m_productInstallationInfo.ProductInfo.State == ProductRegistryInstallationState.None)
             {
                 Logger.WriteError("Can't repair a product that isn't installed.");
                 return MSIErrorCodes.Failure;

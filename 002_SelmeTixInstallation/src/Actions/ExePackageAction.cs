@@ -593,7 +593,7 @@ namespace SelmeTix.Installation.Actions
             engine.Logger.WriteInfo($"Process for ExePackage '{ID}' exited with code 0x{proc.ExitCode.ToString("X")}.");
 
             // A non-vital package always reports Success whatever its exit code.
-            return new ActionFinishedNoValidation(Vital && !SuccessReturnCodes.Contains(proc.ExitCode) ? MSIErrorCodes.InstallFailure : MSIErrorCodes.Success);
+            return new ActionFinishedNoValidation(Vital && !SuccessReturnCodes.Contains(proc.ExitCode) ? MSIErrorCodes.Failure : MSIErrorCodes.Success);
         }
 
         /// <summary>
@@ -819,7 +819,7 @@ namespace SelmeTix.Installation.Actions
                                     engine.Logger.WriteInfo($"ExePackage '{ID}' completed with return code {ret}");
 
                                     // Pass through the return code along with probable MSI installation requirements.
-                                    return new ActionFinishedNoValidation(Vital && !SuccessReturnCodes.Contains((int)ret) ? MSIErrorCodes.InstallFailure : MSIErrorCodes.Success);
+                                    return new ActionFinishedNoValidation(Vital && !SuccessReturnCodes.Contains((int)ret) ? MSIErrorCodes.Failure : MSIErrorCodes.Success);
 
                                 case BURN_PIPE_MESSAGE_TYPE.BURN_PIPE_MESSAGE_TYPE_TERMINATE: // Termination
                                     {
@@ -839,9 +839,9 @@ namespace SelmeTix.Installation.Actions
                                         }
 
                                         // A success code maps to Success or
-                                        // SuccessRestartRequired; otherwise a vital package fails
+                                        // SuccessRebootRequired; otherwise a vital package fails
                                         // and a non-vital one still succeeds.
-                                        var terminateResult = SuccessReturnCodes.Contains((int)burnRet) ? (restartRet == 0 ? MSIErrorCodes.Success : MSIErrorCodes.SuccessRestartRequired) : (Vital ? MSIErrorCodes.InstallFailure : MSIErrorCodes.Success);
+                                        var terminateResult = SuccessReturnCodes.Contains((int)burnRet) ? (restartRet == 0 ? MSIErrorCodes.Success : MSIErrorCodes.SuccessRebootRequired) : (Vital ? MSIErrorCodes.Failure : MSIErrorCodes.Success);
 
                                         engine.Logger.WriteInfo($"Received Burn termination with error code {terminateResult}, Burn return code {burnRet}, and restart {(restartRet != 0 ? "required" : "not required")}.");
 

@@ -55,7 +55,7 @@ namespace SelmeTix.Installation.Actions {
 		private Cookie GetLoginCookie(IInstallationEngine engine) {
 			// The cookie is decoded and added to the container at most once; later calls return
 			// the cached value.
-			if(m_loginCookie == null && engine.TryGetProcessedVariableValue("LoginCookie", out var encryptedCookieValue) && !string.IsNullOrWhiteSpace(encryptedCookieValue)) {
+			if(m_loginCookie == null && engine.TryGetProcessedVariableValue("LoginCookie", out string encryptedCookieValue) && !string.IsNullOrWhiteSpace(encryptedCookieValue)) {
 				m_loginCookie = PredefinedVariables.UnencryptLoginCookie(encryptedCookieValue);
 
 				m_cookies.Add(m_loginCookie);
@@ -81,7 +81,7 @@ namespace SelmeTix.Installation.Actions {
 
 					var result = patchEntryTask.Result;
 					
-					if (result.Error == WebAPIError.None && result.Object != null) {
+					if (result.Error == WebAPIError.NoError && result.Object != null) {
 						m_patchEntry = result.Object;
 					}
 				}
