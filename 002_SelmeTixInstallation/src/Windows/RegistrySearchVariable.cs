@@ -33,6 +33,28 @@ namespace SelmeTix.Installation.Windows
 		/// <inheritdoc />
 		public bool IsReadOnly { get { return false; } }
 
+		/// <summary>
+		/// Initializes a new instance of the <see cref="RegistrySearchVariable"/> class.
+		/// </summary>
+		/// <param name="id">The variable ID.</param>
+		/// <param name="hive">The hive to search.</param>
+		/// <param name="key">The key to search, below the hive.</param>
+		/// <param name="value">The value name to look for; empty for the key's default value.</param>
+		/// <param name="win64">Whether to search the 64-bit registry view.</param>
+		/// <param name="resultType">Whether the variable gets the value or only whether it exists.</param>
+		/// <param name="expandEnvironmentVariables">Whether to expand environment variables in the value.</param>
+		public RegistrySearchVariable(string id, RegistryHive hive, string key, string value, bool win64,
+			RegistrySearchVariableResultType resultType, bool expandEnvironmentVariables)
+		{
+			ID = id;
+			Hive = hive;
+			Key = key;
+			Value = value;
+			Win64 = win64;
+			ResultType = resultType;
+			ExpandEnvironmentVariables = expandEnvironmentVariables;
+		}
+
 		/// <inheritdoc />
 		public bool Execute(IInstallationEngine engine)
 		{

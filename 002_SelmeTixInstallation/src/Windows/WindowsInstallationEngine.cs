@@ -15,7 +15,7 @@ using System.Threading;
 namespace SelmeTix.Installation.Windows
 {
 	/// <summary>
-	/// An installation engine for installing on <see cref="ProductPlatform.Windows"/>.
+	/// An installation engine for installing on <see cref="ProductPlatform.WindowsPC"/>.
 	/// </summary>
 	public class WindowsInstallationEngine_v1 : InstallationEngineBase_v1
 	{
@@ -29,9 +29,9 @@ namespace SelmeTix.Installation.Windows
 
 		#region Properties
 		/// <summary>
-		/// This engine is used on the <see cref="ProductPlatform.Windows"/> platform.
+		/// This engine is used on the <see cref="ProductPlatform.WindowsPC"/> platform.
 		/// </summary>
-		public override ProductPlatform Platform { get { return ProductPlatform.Windows; } }
+		public override ProductPlatform Platform { get { return ProductPlatform.WindowsPC; } }
 		#endregion
 
 		#region Member Variables
@@ -61,15 +61,18 @@ namespace SelmeTix.Installation.Windows
 		private IInstallationAction DeserializeCreateShortcutAction(IInstallationEngine engine, BinaryReader rdr,
 					IComponentInfo component)
 		{
-			// The field order here is the wire format. Reordering these reads shifts every later
-			// field and misreads the whole action.
-			string objectFilename = rdr.ReadString();
-			string path = rdr.ReadString();
+			// The field order here is the wire format ShortcutSerializationInfo.Serialize writes.
+			// Reordering these reads shifts every later field and misreads the whole action.
+			string arguments = rdr.ReadString();
 			string description = rdr.ReadString();
+			string path = rdr.ReadString();
 			string keyPath = rdr.ReadString();
 			string workingDirectory = rdr.ReadString();
-			string arguments = rdr.ReadString();
-			string iconPath = rdr.ReadString();
+			// The shortcut's ID names it only in the manifest, and no icon is written, so the
+			// link shows its target's icon.
+			rdr.ReadString();
+			string iconPath = "";
+			string objectFilename = rdr.ReadString();
 			// The show-window command takes a single byte, so its values must fit in 0-255.
 			ShortcutShowWindowCmd cmd = (ShortcutShowWindowCmd)rdr.ReadByte();
 
@@ -80,15 +83,14 @@ namespace SelmeTix.Installation.Windows
 		private IInstallationAction DeserializeServiceInstallAction(IInstallationEngine engine, BinaryReader rdr,
 					IComponentInfo component)
 		{
-			ServiceInstallEntry.ServiceInstallSerializationInfo info =
-				ServiceInstallEntry.ServiceInstallSerializationInfo.Deserialize(rdr);
+			ServiceInstallEntry info = ServiceInstallEntry.ServiceInstallSerializationInfo.Deserialize(rdr);
 			return new ServiceInstallAction(info);
 		}
 
 		private IInstallationAction DeserializeServiceControlAction(IInstallationEngine engine, BinaryReader rdr,
 					IComponentInfo component)
 		{
-			ServiceControlEntry.SerializationInfo info = ServiceControlEntry.SerializationInfo.Deserialize(rdr);
+			ServiceControlEntry info = ServiceControlEntry.SerializationInfo.Deserialize(rdr);
 			return new ServiceControlAction(info);
 		}
 		#endregion
