@@ -71,6 +71,9 @@ namespace SelmeTix.Installation.Windows
 			if (!di.Exists)
 			{
 				di.Create();
+				// Mono keeps the state read before Create, and setting attributes on a directory
+				// it still takes for missing throws.
+				di.Refresh();
 				di.Attributes = FileAttributes.Hidden | FileAttributes.Directory;
 			}
 
