@@ -1228,7 +1228,7 @@ namespace SelmeTix.Installation
                 }
                 else
                 {
-                    Logger.WriteInfo(string.Format("{0} = {1} (failed parsing)", variable.Key, variable.Value.Value));
+                    Logger.WriteInfo(string.Format("{0} = {1} (failed parsing)", variable.Key, ((IReadOnlyInstallationVariable)variable.Value).Value));
                     parserError = true;
                 }
             }

@@ -39,11 +39,6 @@ namespace SelmeTix.Installation.Actions {
 		}
 		bool IInstallationVariable.IsReadOnly => true;
 
-		string IInstallationEngineVariable.Value {
-			get => PropertyGetFilePath();
-			set => throw new NotSupportedException();
-		}
-
 		string IReadOnlyInstallationVariable.ID => ID;
 		string IReadOnlyInstallationVariable.Value => PropertyGetFilePath();
 		
