@@ -104,6 +104,43 @@ namespace SelmeTix.Tests.Installation
             Assert.Contains("Undefined variable 'Nope'.", ex.Message);
         }
 
+        [Theory]
+        [InlineData("$(Bin)/app", true, "/opt/Sample/bin/app")]
+        [InlineData("5$ or $x", true, "5$ or $x")]
+        [InlineData("$(Loop)", false, "Variable 'Loop' refers to itself.")]
+        [InlineData("$(Bin", false, "Missing ')' after '$(' in '$(Bin'.")]
+        [InlineData("$(2nd)", false, "Invalid variable name '2nd' in '$(2nd)'.")]
+        public void ExpandsVariablesRecursivelyAndReportsBadReferences(string s, bool parsed, string expected)
+        {
+            var variables = new Dictionary<string, IReadOnlyInstallationVariable>();
+            foreach (var v in new[] { Def("Bin", "$(Root)/bin"), Def("Root", "/opt/$(Name)"), Def("Name", "Sample"), Def("Loop", "$(Again)"), Def("Again", "x$(Loop)") })
+            {
+                variables[v.Key] = new ReadOnlyStringInstallationVariableValue(v.Key, v.Value);
+            }
+            string error = null;
+
+            Assert.Equal(parsed, new VariableStringParser(variables).TryParse(s, '$', out string result, (name, message) => error = message));
+            Assert.Equal(expected, parsed ? result : error);
+        }
+
+        [Fact]
+        public void ReportsBuildErrorsAndWritesNoPackage()
+        {
+            File.WriteAllText(Path.Combine(m_dir, "app.sh"), "app");
+            IPlatformManifest manifest = Load(ProductXml.Replace("Directory='ProductDir'", "Directory='NoSuchDir'"));
+            var package = new MemoryStream();
+
+            BuildState state = manifest.BuildDeployment(package);
+
+            Assert.False(state.Succeeded);
+            Assert.Equal(0, package.Length);
+            Assert.Equal(new[]
+            {
+                "Component " + ComponentGuid + " has an invalid directory 'NoSuchDir'.",
+                "File '" + Path.Combine(m_dir, "readme.txt") + "' could not be found.",
+            }, state.Errors.Select(e => e.Message).OrderBy(m => m));
+        }
+
         [Fact]
         public void BuildsAPackageWhoseHeaderProductInfoAndFileTableReadBack()
         {
