@@ -448,7 +448,7 @@ namespace SelmeTix.Installation.Conditional
 			}
 			
 			string value = m_rawBldr.ToString();
-			// A trailing '.' still makes the token a Float. For example, "5." gives a Float whose
+			// A trailing '.' still makes the token a Double. For example, "5." gives a Double whose
 			// raw text is "5.".
 			return new Token((floatMarker) ? TokenID.Double : TokenID.Integer, startColumn, value, value);
 		}
