@@ -618,7 +618,7 @@ namespace SelmeTix.Installation
             return new ActionResultFail();
         }
 
-        private class ActionResult : IActionLogResult
+        private class ActionResult : IActionLogResult, IDisposable
         {
             ActionEntry m_entry;
             IInstallationActionResult m_result;

@@ -396,6 +396,7 @@ namespace SelmeTix.Installation
         {
             m_actionDeserializers[(ushort)0x0001] = DeserializeFileAction;
             m_actionDeserializers[(ushort)0x0005] = DeserializeExePackage;
+            m_actionDeserializers[(ushort)0x0006] = DeserializeSelmeTixPackage;
             m_actionDeserializers[(ushort)0x000A] = DeserializeCreatePrimaryExecutable;
         }
 
@@ -479,7 +480,10 @@ namespace SelmeTix.Installation
                 logger.WriteInfo(string.Format("UserInteractive: {0}", Environment.UserInteractive));
                 logger.WriteInfo(string.Format("UserName: {0}", Environment.UserName));
                 logger.WriteInfo(string.Format("IsElevated: {0}", InstallationUtil.IsElevated));
-                logger.WriteInfo(string.Format("ImpersonationLevel: {0}", identity.ImpersonationLevel));
+                string impersonationLevel = "<unknown>";
+                try { impersonationLevel = identity.ImpersonationLevel.ToString(); }
+                catch (NotImplementedException) { }
+                logger.WriteInfo(string.Format("ImpersonationLevel: {0}", impersonationLevel));
                 logger.WriteInfo(string.Format("IsAnonymous: {0}", identity.IsAnonymous));
                 logger.WriteInfo(string.Format("IsGuest: {0}", identity.IsGuest));
                 logger.WriteInfo(string.Format("IsSystem: {0}", identity.IsSystem));
@@ -1033,6 +1037,17 @@ namespace SelmeTix.Installation
             string appPathsKey = rdr.ReadString();
             string entryPoint = rdr.ReadString();
             return new Actions.CreateRegistryPrimaryExecutableAction(appPathsKey, entryPoint);
+        }
+
+        /// <summary>
+        /// Reads what SelmeTixPackageEntry writes: the dependency's ID, which also serves as its
+        /// display name, and the product ID.
+        /// </summary>
+        private IInstallationAction DeserializeSelmeTixPackage(IInstallationEngine engine, BinaryReader rdr, IComponentInfo component)
+        {
+            string id = rdr.ReadString();
+            int productID = rdr.ReadInt32();
+            return new SelmeTixPackageAction(engine, id, id, productID, false);
         }
 
         protected virtual IDependency DeserializeExePackage(IInstallationEngine engine, BinaryReader rdr, IComponentInfo component)
