@@ -2435,7 +2435,7 @@ namespace SelmeTix.Installation
                 // The block is opened at the progress the failed action had reached, so the
                 // rollback display starts from that point.
                 context.CurrentActionBlock.BeginRollback(context.ProgressState.ActionCurrentProgress);
-                actionLogResult = m_actionLog.UndoCurrentAction(null);
+                actionLogResult = m_actionLog.UndoCurrentAction(context);
                 if (InstallationUtil.IsResultSuccess(actionLogResult) && ExitCode != MSIErrorCodes.UserExit)
                 {
                     Logger.WriteError(string.Format("Rollback of failed action has failed with error code {0} and the installation may be in a corrupt state.", actionLogResult.Result.ToString()));

@@ -195,5 +195,40 @@ namespace SelmeTix.Tests.Installation
             }
             Assert.Null(Registry.CurrentUser.OpenSubKey(UninstallKey));
         }
+
+        [Fact]
+        public void AFailingActionRollsBackWhatWasDone()
+        {
+            // A file already in the way of the second extraction makes it fail.
+            Directory.CreateDirectory(ProductDir);
+            File.WriteAllText(Path.Combine(ProductDir, "readme.txt"), "Mine.");
+
+            Assert.Equal(MSIErrorCodes.TransformFailure, Run(Build(Product()), InstallationType.Install));
+
+            Assert.False(File.Exists(Path.Combine(ProductDir, "app.sh")), Log());
+            Assert.Equal("Mine.", File.ReadAllText(Path.Combine(ProductDir, "readme.txt")));
+            var registry = new SelmeTix.Installation.Windows.WindowsInstallationRegistry(InstallationHive.CurrentUser);
+            Assert.Equal(ProductRegistryInstallationState.None, registry.GetProductInstallationInfo(0).ProductInfo.State);
+            Assert.Null(Registry.CurrentUser.OpenSubKey(UninstallKey));
+        }
+
+        [Fact]
+        public void ACancelledInstallRollsBack()
+        {
+            IInstallationEngine engine = Open(Build(Product()));
+            using ((IDisposable)engine)
+            using (var cancel = new CancellationTokenSource())
+            {
+                engine.InstallationDirectory = m_installDir;
+                engine.BeginFeatureInstallationOperation += (id, name, current, max) => { if (id == "Main") cancel.Cancel(); };
+
+                MSIErrorCodes rc = engine.RunInstallation(cancel.Token);
+                Assert.True(rc == MSIErrorCodes.UserExit, rc + Log());
+            }
+
+            Assert.False(Directory.Exists(ProductDir), Log());
+            var registry = new SelmeTix.Installation.Windows.WindowsInstallationRegistry(InstallationHive.CurrentUser);
+            Assert.Equal(ProductRegistryInstallationState.None, registry.GetProductInstallationInfo(0).ProductInfo.State);
+        }
     }
 }
