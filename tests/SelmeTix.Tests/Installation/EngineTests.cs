@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.CodeDom.Compiler;
 using System.Linq;
 using System.Threading;
 using System.Xml.Linq;
+using Microsoft.CSharp;
 using Microsoft.Win32;
 using SelmeTix.Installation;
 using SelmeTix.Installation.Manifest;
@@ -21,6 +23,7 @@ namespace SelmeTix.Tests.Installation
     public class EngineTests : IDisposable
     {
         private const string UninstallKey = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\SelmeTix_0";
+        private const string SearchKey = @"Software\SelmeTixEngineTests";
         private const string ComponentGuid = "de67fc40-4f1a-4ad0-8e9a-a752b46c60f3";
         private const string FeatureGuid = "540a1aa9-c2a7-4e20-a388-27c7a96ad942";
 
@@ -42,6 +45,7 @@ namespace SelmeTix.Tests.Installation
         {
             m_loggers.ForEach(l => l.Dispose());
             Registry.CurrentUser.DeleteSubKeyTree(UninstallKey, false);
+            Registry.CurrentUser.DeleteSubKeyTree(SearchKey, false);
             Directory.Delete(m_dir, true);
         }
 
@@ -229,6 +233,70 @@ namespace SelmeTix.Tests.Installation
             Assert.False(Directory.Exists(ProductDir), Log());
             var registry = new SelmeTix.Installation.Windows.WindowsInstallationRegistry(InstallationHive.CurrentUser);
             Assert.Equal(ProductRegistryInstallationState.None, registry.GetProductInstallationInfo(0).ProductInfo.State);
+        }
+
+        /// <summary>
+        /// Compiles a small program that records its run in the file named by its first argument
+        /// and exits with the code given as its second.
+        /// </summary>
+        private void CompileExe()
+        {
+            var parameters = new CompilerParameters { GenerateExecutable = true, OutputAssembly = Path.Combine(m_dir, "src", "setup.exe") };
+            CompilerResults results = new CSharpCodeProvider().CompileAssemblyFromSource(parameters,
+                "static class P { static int Main(string[] a) { System.IO.File.WriteAllText(a[0], \"ran\"); return int.Parse(a[1]); } }");
+            Assert.Empty(results.Errors);
+        }
+
+        private string ExePackage(string attributes, int exitCode)
+        {
+            return "<ExePackage ID='Setup' DisplayName='Setup' SourceFile='@(SourceDir)/setup.exe' Protocol='ReturnCode' Permanent='true' InstallCommand='"
+                + Path.Combine(m_dir, "ran.txt") + " " + exitCode + "' " + attributes + " />";
+        }
+
+        [Theory]
+        [InlineData("", 0, MSIErrorCodes.Success, true)]
+        [InlineData("SuccessReturnCodes='0,3'", 3, MSIErrorCodes.Success, true)]
+        [InlineData("", 3, MSIErrorCodes.Failure, true)]
+        [InlineData("Vital='false'", 3, MSIErrorCodes.Success, true)]
+        [InlineData("DetectCondition='1 == 1'", 0, MSIErrorCodes.Success, false)]
+        [InlineData("InstallCondition='1 == 2'", 0, MSIErrorCodes.Success, false)]
+        public void RunsAnExePackageDependency(string attributes, int exitCode, MSIErrorCodes expected, bool runs)
+        {
+            CompileExe();
+
+            MSIErrorCodes rc = Run(Build(Product(dependencies: ExePackage(attributes, exitCode))), InstallationType.Install);
+
+            Assert.True(expected == rc, rc + Log());
+            Assert.Equal(runs, File.Exists(Path.Combine(m_dir, "ran.txt")));
+            Assert.Equal(expected == MSIErrorCodes.Success, File.Exists(Path.Combine(ProductDir, "app.sh")));
+        }
+
+        [Theory]
+        [InlineData(true, "beta", true)]
+        [InlineData(false, "beta", false)]
+        [InlineData(true, null, false)]
+        public void SearchVariablesFeedACondition(bool fileExists, string channel, bool runs)
+        {
+            CompileExe();
+            if (fileExists)
+            {
+                File.WriteAllText(Path.Combine(m_dir, "marker"), "");
+            }
+            if (channel != null)
+            {
+                using (RegistryKey key = Registry.CurrentUser.CreateSubKey(SearchKey))
+                {
+                    key.SetValue("Channel", channel);
+                }
+            }
+            string variables = "<FileSearchVariable ID='MarkerFound' Path='" + Path.Combine(m_dir, "marker") + "' Result='Exists' />"
+                + "<RegistrySearchVariable ID='Channel' Hive='HKCU' Key='" + SearchKey + "' Value='Channel' Result='Value' />";
+            string condition = "InstallCondition=\"$(MarkerFound) == 'True' &amp;&amp; $(Channel) == 'beta'\"";
+
+            MSIErrorCodes rc = Run(Build(Product(variables: variables, dependencies: ExePackage(condition, 0))), InstallationType.Install);
+
+            Assert.True(rc == MSIErrorCodes.Success, rc + Log());
+            Assert.Equal(runs, File.Exists(Path.Combine(m_dir, "ran.txt")));
         }
     }
 }
