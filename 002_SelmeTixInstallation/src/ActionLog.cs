@@ -297,12 +297,12 @@ namespace SelmeTix.Installation
             }
 
             // Seek to the action after the current action.
-            if (m_currentAction > 0)
+            if (m_currentAction >= 0)
             {
-                // This puts the stream at the start of record m_currentAction, which is the record
-                // PerformAction rewrites next. When m_currentAction is 0 or -1, the stream goes
+                // This puts the stream at the start of record m_currentAction + 1, which is the
+                // record PerformAction writes next. When m_currentAction is -1, the stream goes
                 // back to the first record.
-                m_stream.Position = streamStart + m_currentAction * ActionSize;
+                m_stream.Position = streamStart + (m_currentAction + 1) * ActionSize;
             }
             else
             {
@@ -507,7 +507,7 @@ namespace SelmeTix.Installation
                 // The record is written and flushed with the entry's current flags before the
                 // action runs. After a crash, the action then shows as started but not complete,
                 // and Initialize resumes from it.
-                m_writer.Write(action.ActionID);
+                m_writer.Write((int)action.ActionID);
                 m_writer.Write(execute);
                 m_writer.Write(entry.IsComplete);
                 m_writer.Write(entry.IsValidated);

@@ -8,6 +8,7 @@ using System.Xml.Linq;
 using Microsoft.CSharp;
 using Microsoft.Win32;
 using SelmeTix.Installation;
+using SelmeTix.Installation.Actions;
 using SelmeTix.Installation.Manifest;
 using Xunit;
 
@@ -297,6 +298,48 @@ namespace SelmeTix.Tests.Installation
 
             Assert.True(rc == MSIErrorCodes.Success, rc + Log());
             Assert.Equal(runs, File.Exists(Path.Combine(m_dir, "ran.txt")));
+        }
+
+        [Fact]
+        public void TheActionLogIsWrittenAndReadBack()
+        {
+            string path = Path.Combine(m_dir, "actionlog");
+            string nested = Path.Combine(m_dir, "b", "c");
+            IInstallationAction[] actions = { new CreateDirectoryAction(Path.Combine(m_dir, "a")), new CreateDirectoryAction(nested), new CreateDirectoryAction(Path.Combine(m_dir, "d")) };
+            Guid[] features = { new Guid(FeatureGuid) };
+            Guid[] components = { new Guid(ComponentGuid) };
+            IInstallationEngine engine = Open(Build(Product()));
+            using ((IDisposable)engine)
+            {
+                var context = new InstallationContext(engine, null, null, CancellationToken.None);
+                var variables = new List<KeyValuePair<string, string>> { new KeyValuePair<string, string>("InstallDir", m_installDir) };
+                using (ActionLog log = ActionLog.Create(InstallationType.Install, path, new Version(1, 2), variables, features, components))
+                {
+                    Assert.Equal(MSIErrorCodes.Success, log.PerformAction(true, actions[0], context).Result);
+                    // The second directory's parent is missing, so the run stops there.
+                    Assert.NotEqual(MSIErrorCodes.Success, log.PerformAction(true, actions[1], context).Result);
+                }
+                Directory.CreateDirectory(Path.GetDirectoryName(nested));
+
+                using (ActionLog log = ActionLog.Load(path))
+                {
+                    Assert.Equal(InstallationType.Install, log.InstallationType);
+                    Assert.Equal(new Version(1, 2, 0, 0), log.Version);
+                    Assert.Equal(m_installDir, log.Variables["InstallDir"]);
+                    Assert.Equal(features, log.Features);
+                    Assert.Equal(components, log.Components);
+                    Assert.True(log.Initialize(features, components, actions, true));
+                    Assert.Equal(0, log.CurrentActionIndex);
+                    Assert.Equal(MSIErrorCodes.Success, log.PerformAction(true, actions[1], context).Result);
+                    Assert.Equal(MSIErrorCodes.Success, log.PerformAction(true, actions[2], context).Result);
+                }
+
+                using (ActionLog log = ActionLog.Load(path))
+                {
+                    Assert.True(log.Initialize(features, components, actions, true));
+                    Assert.Equal(2, log.CurrentActionIndex);
+                }
+            }
         }
     }
 }
