@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.CodeDom.Compiler;
 using System.Linq;
+using System.Security.Cryptography;
 using System.Threading;
 using System.Xml.Linq;
 using Microsoft.CSharp;
@@ -10,6 +11,7 @@ using Microsoft.Win32;
 using SelmeTix.Installation;
 using SelmeTix.Installation.Actions;
 using SelmeTix.Installation.Manifest;
+using SelmeTix.WebFrontend.Models;
 using Xunit;
 
 namespace SelmeTix.Tests.Installation
@@ -340,6 +342,24 @@ namespace SelmeTix.Tests.Installation
                     Assert.Equal(2, log.CurrentActionIndex);
                 }
             }
+        }
+
+        [Fact]
+        public void OpenPackageInCacheAcceptsAMatchingPackageAndDropsATamperedOne()
+        {
+            string package = Build(Product());
+            Assert.Equal(MSIErrorCodes.Success, Run(package, InstallationType.Install));
+            byte[] bytes = File.ReadAllBytes(package);
+            var patch = new PatchEntry { Version = new Version(1, 0), PackageFileHash = Convert.ToBase64String(SHA256.Create().ComputeHash(bytes)) };
+            ProductRegistryInstallationInfo info = new SelmeTix.Installation.Windows.WindowsInstallationRegistry(InstallationHive.CurrentUser).GetProductInstallationInfo(0);
+
+            Assert.True(InstallationEngine.OpenPackageInCache(0, patch, InstallationHive.CurrentUser, info, out string cached));
+            Assert.Equal(bytes, File.ReadAllBytes(cached));
+
+            File.AppendAllText(cached, "tampered");
+            Assert.False(InstallationEngine.OpenPackageInCache(0, patch, InstallationHive.CurrentUser, info, out string dropped));
+            Assert.Null(dropped);
+            Assert.False(File.Exists(cached));
         }
     }
 }
