@@ -11,6 +11,7 @@ using Microsoft.Win32;
 using SelmeTix.Installation;
 using SelmeTix.Installation.Actions;
 using SelmeTix.Installation.Manifest;
+using SelmeTix.Installation.Windows;
 using SelmeTix.WebFrontend.Models;
 using Xunit;
 
@@ -33,6 +34,7 @@ namespace SelmeTix.Tests.Installation
         private readonly string m_dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
         private readonly string m_installDir;
         private readonly List<FileLogger> m_loggers = new List<FileLogger>();
+        private readonly string m_dataHome = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
 
         public EngineTests()
         {
@@ -49,18 +51,19 @@ namespace SelmeTix.Tests.Installation
             m_loggers.ForEach(l => l.Dispose());
             Registry.CurrentUser.DeleteSubKeyTree(UninstallKey, false);
             Registry.CurrentUser.DeleteSubKeyTree(SearchKey, false);
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", m_dataHome);
             Directory.Delete(m_dir, true);
         }
 
-        private static string Product(string version = "1.0", string variables = "", string dependencies = "", string files = "")
+        private static string Product(string variables = "", string dependencies = "")
         {
-            return @"<Product Platform='WindowsPC' Version='" + version + @"' DisplayName='Sample' CompanyName='SelmeTix' Compression='GZip' DefaultHive='CurrentUser'>
+            return @"<Product Platform='WindowsPC' Version='1.0' DisplayName='Sample' CompanyName='SelmeTix' Compression='GZip' DefaultHive='CurrentUser'>
   <Variables>" + variables + @"</Variables>
   <Directories><DirectoryRef ID='InstallDir'><Directory ID='CompanyDir' Name='SelmeTix'><Directory ID='ProductDir' Name='Sample' /></Directory></DirectoryRef></Directories>
   <Components>
     <Component Guid='" + ComponentGuid + @"' Directory='ProductDir'>
       <File ID='App' Source='@(SourceDir)/app.sh' IsPrimaryExecutable='true' />
-      <File ID='Readme' Source='@(SourceDir)/readme.txt' />" + files + @"
+      <File ID='Readme' Source='@(SourceDir)/readme.txt' />
     </Component>
   </Components>
   <Features>
@@ -73,12 +76,12 @@ namespace SelmeTix.Tests.Installation
         /// <summary>
         /// Builds the manifest into a package file with the build side, as BuildPackage does.
         /// </summary>
-        private string Build(string productXml, string name = "sample.ind")
+        private string Build(string productXml)
         {
             var options = new ManifestOptions { PreprocessorDefinitions = new[] { new KeyValuePair<string, string>("SourceDir", Path.Combine(m_dir, "src")) } };
             IPlatformManifest manifest = InstallationManifest.Load(new[] { XDocument.Parse(productXml) }, options);
             Assert.Empty(manifest.ManifestErrors.Select(e => e.ToString()));
-            string path = Path.Combine(m_dir, name);
+            string path = Path.Combine(m_dir, "sample.ind");
             using (FileStream dest = File.Create(path))
             {
                 BuildState state = manifest.BuildDeployment(dest);
@@ -152,7 +155,7 @@ namespace SelmeTix.Tests.Installation
 
             Assert.Equal("Read me.", File.ReadAllText(Path.Combine(ProductDir, "readme.txt")));
             Assert.True(File.Exists(Path.Combine(ProductDir, "app.sh")));
-            var registry = new SelmeTix.Installation.Windows.WindowsInstallationRegistry(InstallationHive.CurrentUser);
+            var registry = new WindowsInstallationRegistry(InstallationHive.CurrentUser);
             ProductInstallationInfo info = registry.GetProductInstallationInfo(0, InstallationHive.CurrentUser).ProductInfo;
             Assert.Equal(ProductRegistryInstallationState.Installed, info.State);
             Assert.Equal(new Version(1, 0, 0, 0), info.Version);
@@ -194,7 +197,7 @@ namespace SelmeTix.Tests.Installation
             Assert.True(MSIErrorCodes.Success == Run(package, InstallationType.Uninstall), Log());
 
             Assert.False(Directory.Exists(Path.Combine(m_installDir, "SelmeTix")));
-            var registry = new SelmeTix.Installation.Windows.WindowsInstallationRegistry(InstallationHive.CurrentUser);
+            var registry = new WindowsInstallationRegistry(InstallationHive.CurrentUser);
             Assert.Equal(ProductRegistryInstallationState.None, registry.GetProductInstallationInfo(0).ProductInfo.State);
             using (ProductInstallationRegistry product = registry.OpenProductRegistry(0, FileAccess.Read))
             {
@@ -214,7 +217,7 @@ namespace SelmeTix.Tests.Installation
 
             Assert.False(File.Exists(Path.Combine(ProductDir, "app.sh")), Log());
             Assert.Equal("Mine.", File.ReadAllText(Path.Combine(ProductDir, "readme.txt")));
-            var registry = new SelmeTix.Installation.Windows.WindowsInstallationRegistry(InstallationHive.CurrentUser);
+            var registry = new WindowsInstallationRegistry(InstallationHive.CurrentUser);
             Assert.Equal(ProductRegistryInstallationState.None, registry.GetProductInstallationInfo(0).ProductInfo.State);
             Assert.Null(Registry.CurrentUser.OpenSubKey(UninstallKey));
         }
@@ -234,7 +237,7 @@ namespace SelmeTix.Tests.Installation
             }
 
             Assert.False(Directory.Exists(ProductDir), Log());
-            var registry = new SelmeTix.Installation.Windows.WindowsInstallationRegistry(InstallationHive.CurrentUser);
+            var registry = new WindowsInstallationRegistry(InstallationHive.CurrentUser);
             Assert.Equal(ProductRegistryInstallationState.None, registry.GetProductInstallationInfo(0).ProductInfo.State);
         }
 
@@ -351,7 +354,7 @@ namespace SelmeTix.Tests.Installation
             Assert.Equal(MSIErrorCodes.Success, Run(package, InstallationType.Install));
             byte[] bytes = File.ReadAllBytes(package);
             var patch = new PatchEntry { Version = new Version(1, 0), PackageFileHash = Convert.ToBase64String(SHA256.Create().ComputeHash(bytes)) };
-            ProductRegistryInstallationInfo info = new SelmeTix.Installation.Windows.WindowsInstallationRegistry(InstallationHive.CurrentUser).GetProductInstallationInfo(0);
+            ProductRegistryInstallationInfo info = new WindowsInstallationRegistry(InstallationHive.CurrentUser).GetProductInstallationInfo(0);
 
             Assert.True(InstallationEngine.OpenPackageInCache(0, patch, InstallationHive.CurrentUser, info, out string cached));
             Assert.Equal(bytes, File.ReadAllBytes(cached));
