@@ -235,9 +235,8 @@ namespace SelmeTix.Installation
 
         public static bool TryParse(out InstallerArguments parsedArgs, Action<string> output = null)
         {
-            // GetCommandLineArgs includes the executable path as its first element, and TryParse
-            // counts any unknown argument as an error.
-            return TryParse(Environment.GetCommandLineArgs(), out parsedArgs, output);
+            // GetCommandLineArgs includes the executable path as its first element, which is skipped.
+            return TryParse(Environment.GetCommandLineArgs().Skip(1).ToArray(), out parsedArgs, output);
         }
 
         /// <summary>
