@@ -45,7 +45,9 @@ namespace SelmeTix.Installation.Windows
 						HiveRoot);
 					break;
 				case InstallationHive.Machine:
-					root = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles),
+					// Mono has no Program Files folder; there the ProgramFiles variable, which Windows sets to it, names one.
+					string programFiles = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles);
+					root = Path.Combine(programFiles.Length > 0 ? programFiles : Environment.GetEnvironmentVariable("ProgramFiles") ?? "",
 						HiveRoot);
 					break;
 				default:
