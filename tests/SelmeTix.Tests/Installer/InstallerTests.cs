@@ -134,6 +134,14 @@ namespace SelmeTix.Tests.Installer
                 {
                     Environment.SetEnvironmentVariable(variables[i], saved[i]);
                 }
+                // The child also logs to a file of its own in the temp folder.
+                foreach (string log in Directory.GetFiles(Path.GetTempPath(), "SelmeTixInstaller_ElevatedChildProcessConnection_*.log"))
+                {
+                    if (File.ReadAllText(log).Contains(m_root))
+                    {
+                        File.Delete(log);
+                    }
+                }
             }
         }
     }
