@@ -1,12 +1,17 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.CodeDom.Compiler;
 using System.Linq;
+using System.Security.Cryptography;
 using System.Threading;
 using System.Xml.Linq;
+using Microsoft.CSharp;
 using Microsoft.Win32;
 using SelmeTix.Installation;
+using SelmeTix.Installation.Actions;
 using SelmeTix.Installation.Manifest;
+using SelmeTix.WebFrontend.Models;
 using Xunit;
 
 namespace SelmeTix.Tests.Installation
@@ -21,6 +26,7 @@ namespace SelmeTix.Tests.Installation
     public class EngineTests : IDisposable
     {
         private const string UninstallKey = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\SelmeTix_0";
+        private const string SearchKey = @"Software\SelmeTixEngineTests";
         private const string ComponentGuid = "de67fc40-4f1a-4ad0-8e9a-a752b46c60f3";
         private const string FeatureGuid = "540a1aa9-c2a7-4e20-a388-27c7a96ad942";
 
@@ -42,6 +48,7 @@ namespace SelmeTix.Tests.Installation
         {
             m_loggers.ForEach(l => l.Dispose());
             Registry.CurrentUser.DeleteSubKeyTree(UninstallKey, false);
+            Registry.CurrentUser.DeleteSubKeyTree(SearchKey, false);
             Directory.Delete(m_dir, true);
         }
 
@@ -194,6 +201,165 @@ namespace SelmeTix.Tests.Installation
                 Assert.Empty(product.GetPackagesInCache());
             }
             Assert.Null(Registry.CurrentUser.OpenSubKey(UninstallKey));
+        }
+
+        [Fact]
+        public void AFailingActionRollsBackWhatWasDone()
+        {
+            // A file already in the way of the second extraction makes it fail.
+            Directory.CreateDirectory(ProductDir);
+            File.WriteAllText(Path.Combine(ProductDir, "readme.txt"), "Mine.");
+
+            Assert.Equal(MSIErrorCodes.TransformFailure, Run(Build(Product()), InstallationType.Install));
+
+            Assert.False(File.Exists(Path.Combine(ProductDir, "app.sh")), Log());
+            Assert.Equal("Mine.", File.ReadAllText(Path.Combine(ProductDir, "readme.txt")));
+            var registry = new SelmeTix.Installation.Windows.WindowsInstallationRegistry(InstallationHive.CurrentUser);
+            Assert.Equal(ProductRegistryInstallationState.None, registry.GetProductInstallationInfo(0).ProductInfo.State);
+            Assert.Null(Registry.CurrentUser.OpenSubKey(UninstallKey));
+        }
+
+        [Fact]
+        public void ACancelledInstallRollsBack()
+        {
+            IInstallationEngine engine = Open(Build(Product()));
+            using ((IDisposable)engine)
+            using (var cancel = new CancellationTokenSource())
+            {
+                engine.InstallationDirectory = m_installDir;
+                engine.BeginFeatureInstallationOperation += (id, name, current, max) => { if (id == "Main") cancel.Cancel(); };
+
+                MSIErrorCodes rc = engine.RunInstallation(cancel.Token);
+                Assert.True(rc == MSIErrorCodes.UserExit, rc + Log());
+            }
+
+            Assert.False(Directory.Exists(ProductDir), Log());
+            var registry = new SelmeTix.Installation.Windows.WindowsInstallationRegistry(InstallationHive.CurrentUser);
+            Assert.Equal(ProductRegistryInstallationState.None, registry.GetProductInstallationInfo(0).ProductInfo.State);
+        }
+
+        /// <summary>
+        /// Compiles a small program that records its run in the file named by its first argument
+        /// and exits with the code given as its second.
+        /// </summary>
+        private void CompileExe()
+        {
+            var parameters = new CompilerParameters { GenerateExecutable = true, OutputAssembly = Path.Combine(m_dir, "src", "setup.exe") };
+            CompilerResults results = new CSharpCodeProvider().CompileAssemblyFromSource(parameters,
+                "static class P { static int Main(string[] a) { System.IO.File.WriteAllText(a[0], \"ran\"); return int.Parse(a[1]); } }");
+            Assert.Empty(results.Errors);
+        }
+
+        private string ExePackage(string attributes, int exitCode)
+        {
+            return "<ExePackage ID='Setup' DisplayName='Setup' SourceFile='@(SourceDir)/setup.exe' Protocol='ReturnCode' Permanent='true' InstallCommand='"
+                + Path.Combine(m_dir, "ran.txt") + " " + exitCode + "' " + attributes + " />";
+        }
+
+        [Theory]
+        [InlineData("", 0, MSIErrorCodes.Success, true)]
+        [InlineData("SuccessReturnCodes='0,3'", 3, MSIErrorCodes.Success, true)]
+        [InlineData("", 3, MSIErrorCodes.Failure, true)]
+        [InlineData("Vital='false'", 3, MSIErrorCodes.Success, true)]
+        [InlineData("DetectCondition='1 == 1'", 0, MSIErrorCodes.Success, false)]
+        [InlineData("InstallCondition='1 == 2'", 0, MSIErrorCodes.Success, false)]
+        public void RunsAnExePackageDependency(string attributes, int exitCode, MSIErrorCodes expected, bool runs)
+        {
+            CompileExe();
+
+            MSIErrorCodes rc = Run(Build(Product(dependencies: ExePackage(attributes, exitCode))), InstallationType.Install);
+
+            Assert.True(expected == rc, rc + Log());
+            Assert.Equal(runs, File.Exists(Path.Combine(m_dir, "ran.txt")));
+            Assert.Equal(expected == MSIErrorCodes.Success, File.Exists(Path.Combine(ProductDir, "app.sh")));
+        }
+
+        [Theory]
+        [InlineData(true, "beta", true)]
+        [InlineData(false, "beta", false)]
+        [InlineData(true, null, false)]
+        public void SearchVariablesFeedACondition(bool fileExists, string channel, bool runs)
+        {
+            CompileExe();
+            if (fileExists)
+            {
+                File.WriteAllText(Path.Combine(m_dir, "marker"), "");
+            }
+            if (channel != null)
+            {
+                using (RegistryKey key = Registry.CurrentUser.CreateSubKey(SearchKey))
+                {
+                    key.SetValue("Channel", channel);
+                }
+            }
+            string variables = "<FileSearchVariable ID='MarkerFound' Path='" + Path.Combine(m_dir, "marker") + "' Result='Exists' />"
+                + "<RegistrySearchVariable ID='Channel' Hive='HKCU' Key='" + SearchKey + "' Value='Channel' Result='Value' />";
+            string condition = "InstallCondition=\"$(MarkerFound) == 'True' &amp;&amp; $(Channel) == 'beta'\"";
+
+            MSIErrorCodes rc = Run(Build(Product(variables: variables, dependencies: ExePackage(condition, 0))), InstallationType.Install);
+
+            Assert.True(rc == MSIErrorCodes.Success, rc + Log());
+            Assert.Equal(runs, File.Exists(Path.Combine(m_dir, "ran.txt")));
+        }
+
+        [Fact]
+        public void TheActionLogIsWrittenAndReadBack()
+        {
+            string path = Path.Combine(m_dir, "actionlog");
+            string nested = Path.Combine(m_dir, "b", "c");
+            IInstallationAction[] actions = { new CreateDirectoryAction(Path.Combine(m_dir, "a")), new CreateDirectoryAction(nested), new CreateDirectoryAction(Path.Combine(m_dir, "d")) };
+            Guid[] features = { new Guid(FeatureGuid) };
+            Guid[] components = { new Guid(ComponentGuid) };
+            IInstallationEngine engine = Open(Build(Product()));
+            using ((IDisposable)engine)
+            {
+                var context = new InstallationContext(engine, null, null, CancellationToken.None);
+                var variables = new List<KeyValuePair<string, string>> { new KeyValuePair<string, string>("InstallDir", m_installDir) };
+                using (ActionLog log = ActionLog.Create(InstallationType.Install, path, new Version(1, 2), variables, features, components))
+                {
+                    Assert.Equal(MSIErrorCodes.Success, log.PerformAction(true, actions[0], context).Result);
+                    // The second directory's parent is missing, so the run stops there.
+                    Assert.NotEqual(MSIErrorCodes.Success, log.PerformAction(true, actions[1], context).Result);
+                }
+                Directory.CreateDirectory(Path.GetDirectoryName(nested));
+
+                using (ActionLog log = ActionLog.Load(path))
+                {
+                    Assert.Equal(InstallationType.Install, log.InstallationType);
+                    Assert.Equal(new Version(1, 2, 0, 0), log.Version);
+                    Assert.Equal(m_installDir, log.Variables["InstallDir"]);
+                    Assert.Equal(features, log.Features);
+                    Assert.Equal(components, log.Components);
+                    Assert.True(log.Initialize(features, components, actions, true));
+                    Assert.Equal(0, log.CurrentActionIndex);
+                    Assert.Equal(MSIErrorCodes.Success, log.PerformAction(true, actions[1], context).Result);
+                    Assert.Equal(MSIErrorCodes.Success, log.PerformAction(true, actions[2], context).Result);
+                }
+
+                using (ActionLog log = ActionLog.Load(path))
+                {
+                    Assert.True(log.Initialize(features, components, actions, true));
+                    Assert.Equal(2, log.CurrentActionIndex);
+                }
+            }
+        }
+
+        [Fact]
+        public void OpenPackageInCacheAcceptsAMatchingPackageAndDropsATamperedOne()
+        {
+            string package = Build(Product());
+            Assert.Equal(MSIErrorCodes.Success, Run(package, InstallationType.Install));
+            byte[] bytes = File.ReadAllBytes(package);
+            var patch = new PatchEntry { Version = new Version(1, 0), PackageFileHash = Convert.ToBase64String(SHA256.Create().ComputeHash(bytes)) };
+            ProductRegistryInstallationInfo info = new SelmeTix.Installation.Windows.WindowsInstallationRegistry(InstallationHive.CurrentUser).GetProductInstallationInfo(0);
+
+            Assert.True(InstallationEngine.OpenPackageInCache(0, patch, InstallationHive.CurrentUser, info, out string cached));
+            Assert.Equal(bytes, File.ReadAllBytes(cached));
+
+            File.AppendAllText(cached, "tampered");
+            Assert.False(InstallationEngine.OpenPackageInCache(0, patch, InstallationHive.CurrentUser, info, out string dropped));
+            Assert.Null(dropped);
+            Assert.False(File.Exists(cached));
         }
     }
 }
