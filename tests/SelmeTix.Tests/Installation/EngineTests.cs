@@ -10,6 +10,7 @@ using Microsoft.CSharp;
 using Microsoft.Win32;
 using SelmeTix.Installation;
 using SelmeTix.Installation.Actions;
+using SelmeTix.Installation.Conditional;
 using SelmeTix.Installation.Manifest;
 using SelmeTix.Installation.Windows;
 using SelmeTix.WebFrontend.Models;
@@ -143,6 +144,30 @@ namespace SelmeTix.Tests.Installation
                 Assert.True(engine.Variables.ContainsKey("App"));
                 // The two files, and one for the primary executable's registration.
                 Assert.Equal(new FileInfo(Path.Combine(m_dir, "src", "app.sh")).Length + "Read me.".Length + 1, engine.GetEstimatedInstallationSize(CancellationToken.None));
+            }
+        }
+
+        [Theory]
+        [InlineData("$(Level) >= 3", true)]
+        [InlineData("$(Level) < 2.5", false)]
+        [InlineData("$(Name) == 'Sample' && $(InstallationHive) == 'CurrentUser'", true)]
+        [InlineData("$(Name) ~== 'SAMPLE' && !($(InstallationHive) == 'Machine')", true)]
+        [InlineData("$(Name) == 'Other' || $(Level) != 3", false)]
+        [InlineData("$(Level) > 5 ? 1 : $(Name) == 'Sample'", true)]
+        [InlineData("$(Level) > 5 ? 1 : 0", false)]
+        public void EvaluatesAConditionAgainstTheEngineVariables(string condition, bool expected)
+        {
+            IInstallationEngine engine = Open(Build(Product()));
+            using ((IDisposable)engine)
+            {
+                // Variables added to an opened engine, as the elevated client adds the server's.
+                engine.AddVariable(new InstallationVariable("Level", "$(BaseLevel)"));
+                engine.AddVariable(new InstallationVariable("BaseLevel", "3"));
+                engine.AddVariable(new InstallationVariable("Name", "Sample"));
+                ConditionalExpression expression = ConditionTests.Parse(condition);
+
+                Assert.True(expression.IsValidExpression, string.Join("\n", expression.Errors.Select(e => e.Message)));
+                Assert.Equal(expected, expression.Execute(engine));
             }
         }
 
