@@ -2793,9 +2793,7 @@ namespace SelmeTix.Installation
                     m_installDir.Value = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
                     break;
                 case InstallationHive.Machine:
-                    // Mono has no Program Files folder; there the ProgramFiles variable, which Windows sets to it, names one.
-                    string programFiles = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles);
-                    m_installDir.Value = programFiles.Length > 0 ? programFiles : Environment.GetEnvironmentVariable("ProgramFiles") ?? "";
+                    m_installDir.Value = InstallationUtil.ProgramFilesDirectory;
                     break;
                 default:
                     throw new NotSupportedException("Invalid installation hive: " + Hive);

@@ -26,6 +26,19 @@ namespace SelmeTix.Installation
         }
 
         /// <summary>
+        /// The Program Files folder. Mono has none; there the ProgramFiles variable, which Windows
+        /// sets to that folder, names one.
+        /// </summary>
+        public static string ProgramFilesDirectory
+        {
+            get
+            {
+                string programFiles = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles);
+                return programFiles.Length > 0 ? programFiles : Environment.GetEnvironmentVariable("ProgramFiles") ?? "";
+            }
+        }
+
+        /// <summary>
         /// True when Windows Update reports a pending restart. Where the agent cannot be reached
         /// no restart is assumed.
         /// </summary>

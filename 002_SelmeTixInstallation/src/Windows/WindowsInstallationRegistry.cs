@@ -45,9 +45,7 @@ namespace SelmeTix.Installation.Windows
 						HiveRoot);
 					break;
 				case InstallationHive.Machine:
-					// Mono has no Program Files folder; there the ProgramFiles variable, which Windows sets to it, names one.
-					string programFiles = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles);
-					root = Path.Combine(programFiles.Length > 0 ? programFiles : Environment.GetEnvironmentVariable("ProgramFiles") ?? "",
+					root = Path.Combine(InstallationUtil.ProgramFilesDirectory,
 						HiveRoot);
 					break;
 				default:
