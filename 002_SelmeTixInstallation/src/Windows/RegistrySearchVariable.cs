@@ -22,11 +22,7 @@ namespace SelmeTix.Installation.Windows
 		/// <inheritdoc />
 		public string ID { get; private set; }
 
-		/// <summary>
-		/// Writes through this interface go to a separate store. Reads through
-		/// IReadOnlyInstallationVariable return Value.
-		/// </summary>
-		string IInstallationVariable.Value { get; set; }
+		string IInstallationVariable.Value { get { return Value; } set { Value = value; } }
 
 		string IReadOnlyInstallationVariable.Value { get { return Value; } }
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.CodeDom.Compiler;
+using System.Diagnostics;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Threading;
@@ -13,6 +14,7 @@ using SelmeTix.Installation.Actions;
 using SelmeTix.Installation.Conditional;
 using SelmeTix.Installation.Manifest;
 using SelmeTix.Installation.Windows;
+using SelmeTix.Tests.Installer;
 using SelmeTix.WebFrontend.Models;
 using Xunit;
 
@@ -267,14 +269,15 @@ namespace SelmeTix.Tests.Installation
         }
 
         /// <summary>
-        /// Compiles a small program that records its run in the file named by its first argument
-        /// and exits with the code given as its second.
+        /// Compiles a small program that records its run in the file named by its first argument,
+        /// waits while that name with ".hold" added exists, and exits with the code given as its second.
         /// </summary>
         private void CompileExe()
         {
             var parameters = new CompilerParameters { GenerateExecutable = true, OutputAssembly = Path.Combine(m_dir, "src", "setup.exe") };
             CompilerResults results = new CSharpCodeProvider().CompileAssemblyFromSource(parameters,
-                "static class P { static int Main(string[] a) { System.IO.File.WriteAllText(a[0], \"ran\"); return int.Parse(a[1]); } }");
+                "static class P { static int Main(string[] a) { System.IO.File.WriteAllText(a[0], \"ran\"); "
+                + "while (System.IO.File.Exists(a[0] + \".hold\")) System.Threading.Thread.Sleep(100); return int.Parse(a[1]); } }");
             Assert.Empty(results.Errors);
         }
 
@@ -328,6 +331,35 @@ namespace SelmeTix.Tests.Installation
 
             Assert.True(rc == MSIErrorCodes.Success, rc + Log());
             Assert.Equal(runs, File.Exists(Path.Combine(m_dir, "ran.txt")));
+        }
+
+        /// <summary>
+        /// SelmeTixInstall.exe killed while the ExePackage runs leaves its action log; the repair
+        /// resumes from it with the logged variables, a registry search's value among them.
+        /// </summary>
+        [Fact]
+        public void AResumedInstallEvaluatesConditionsWithTheLoggedVariables()
+        {
+            CompileExe();
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(SearchKey))
+            {
+                key.SetValue("Mode", "full");
+            }
+            string variables = "<RegistrySearchVariable ID='RegMode' Hive='HKCU' Key='" + SearchKey + "' Value='Mode' Result='Value' />";
+            string package = Build(Product(variables: variables, dependencies: ExePackage("InstallCondition=\"$(RegMode) == 'full'\"", 0)));
+            string ran = Path.Combine(m_dir, "ran.txt");
+            File.WriteAllText(ran + ".hold", "");
+            using (Process install = Process.Start(InstallerFixture.Start(InstallerFixture.Exe, "-pid:0", "-pkg:" + package)))
+            {
+                Assert.True(SpinWait.SpinUntil(() => File.Exists(ran), TimeSpan.FromSeconds(60)));
+                install.Kill();
+            }
+            File.Delete(ran + ".hold");
+            File.Delete(ran);
+
+            Assert.True(MSIErrorCodes.Success == Run(package, InstallationType.Repair), Log());
+
+            Assert.True(File.Exists(ran), Log());
         }
 
         [Fact]

@@ -58,7 +58,7 @@ namespace SelmeTix.Tests.Installer
         /// <summary>
         /// Under Mono an exe runs through mono.
         /// </summary>
-        private static ProcessStartInfo Start(string exe, params string[] args)
+        internal static ProcessStartInfo Start(string exe, params string[] args)
         {
             string arguments = string.Join(" ", args.Select(a => "\"" + a + "\""));
             bool mono = Type.GetType("Mono.Runtime") != null;
