@@ -159,6 +159,9 @@ namespace SelmeTix {
       public static ColorB EncodeToRGBE(ref Vec3DF rgb) {
          float maxComp = Math.Max( rgb.x, rgb.y );
          maxComp = Math.Max( maxComp, rgb.z );
+         if (maxComp == 0.0f) {
+            return new ColorB( 0 );
+         }
 
          //math::log2(maxComp)	
          float logComp = (float)(Math.Log( maxComp ) / Math.Log( 2.0 ));
