@@ -135,9 +135,8 @@ namespace SelmeTix
         /// <returns>The hash representing this Color</returns>
         public override int GetHashCode()
         {
-            // The hash comes from the base value hash, not from the tolerance used by Equals, so
-            // two colors equal within 0.0001 can still hash differently in a dictionary.
-            return base.GetHashCode();
+            // Equals uses a tolerance, so colors that compare equal must share one hash code.
+            return 0;
         }
 
         /// <summary>
@@ -274,8 +273,13 @@ namespace SelmeTix
                 return hsv;
             }
 
-            // When r == g == b with max > 0, delta is 0 and this division yields NaN, because only
-            // max == 0 is handled above.
+            // When r == g == b with max > 0, delta is 0; the color is gray and hue is set to 0.
+            if (delta == 0)
+            {
+                hsv.x = 0;
+                return hsv;
+            }
+
             if (clr.r == max)
                 hsv.x = (clr.g - clr.b) / delta;
 
@@ -348,8 +352,12 @@ namespace SelmeTix
         {
             float maxRGB = System.Math.Max(rgb.x, rgb.y);
             maxRGB = System.Math.Max(maxRGB, rgb.z);
-            // The largest channel is turned into a base-2 exponent; a zero or negative max makes
-            // Log return -Infinity or NaN.
+            if (maxRGB == 0.0f)
+            {
+                return new ColorF();
+            }
+            // The largest channel is turned into a base-2 exponent; a negative max makes Log
+            // return NaN.
             maxRGB = (float)(System.Math.Log(maxRGB) / System.Math.Log(2.0f));
 
             ColorF rgbe;
