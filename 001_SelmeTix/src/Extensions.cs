@@ -76,79 +76,101 @@ namespace SelmeTix
         }    
 
         /// <summary>
-        /// StreamWriter writes each number as text with no separator, so 1 and 23 read back as
-        /// "123".
+        /// StreamWriter writes each number as text, with a space between the components.
         /// </summary>
         public static void Write(this StreamWriter stream, Vec2DF vec)
         {
             stream.Write(vec.x);
+            stream.Write(' ');
             stream.Write(vec.y);
         }
 
         public static void Write(this StreamWriter stream, Vec3DF vec)
         {
             stream.Write(vec.x);
+            stream.Write(' ');
             stream.Write(vec.y);
+            stream.Write(' ');
             stream.Write(vec.z);
         }
 
         public static void Write(this StreamWriter stream, Vec4DF vec)
         {
             stream.Write(vec.x);
+            stream.Write(' ');
             stream.Write(vec.y);
+            stream.Write(' ');
             stream.Write(vec.z);
+            stream.Write(' ');
             stream.Write(vec.w);
         }
 
         public static void Write(this StreamWriter stream, Vec3DD vec)
         {
             stream.Write(vec.x);
+            stream.Write(' ');
             stream.Write(vec.y);
+            stream.Write(' ');
             stream.Write(vec.z);
         }
 
         public static void Write(this StreamWriter stream, Vec4DD vec)
         {
             stream.Write(vec.x);
+            stream.Write(' ');
             stream.Write(vec.y);
+            stream.Write(' ');
             stream.Write(vec.z);
+            stream.Write(' ');
             stream.Write(vec.w);
         }
 
         public static void Write(this StreamWriter stream, Vec2DI vec)
         {
             stream.Write(vec.x);
+            stream.Write(' ');
             stream.Write(vec.y);
         }
 
         public static void Write(this StreamWriter stream, Vec3DI vec)
         {
             stream.Write(vec.x);
+            stream.Write(' ');
             stream.Write(vec.y);
+            stream.Write(' ');
             stream.Write(vec.z);
         }
 
         public static void Write(this StreamWriter stream, Vec4DI vec)
         {
             stream.Write(vec.x);
+            stream.Write(' ');
             stream.Write(vec.y);
+            stream.Write(' ');
             stream.Write(vec.z);
+            stream.Write(' ');
             stream.Write(vec.w);
         }
 
         public static void Write(this StreamWriter stream, Quaternion vec)
         {
             stream.Write(vec.x);
+            stream.Write(' ');
             stream.Write(vec.y);
+            stream.Write(' ');
             stream.Write(vec.z);
+            stream.Write(' ');
             stream.Write(vec.w);
         }
 
         public static void Write(this StreamWriter stream, QuaternionD vec)
         {
             stream.Write(vec.x);
+            stream.Write(' ');
             stream.Write(vec.y);
+            stream.Write(' ');
             stream.Write(vec.z);
+            stream.Write(' ');
             stream.Write(vec.w);
         }
 
