@@ -697,22 +697,22 @@ namespace SelmeTix
         public static Matrix44D operator -(double v, Matrix44D mat1)
         {
             Matrix44D res;
-            res.m11 = mat1.m11 - v;
-            res.m12 = mat1.m12 - v;
-            res.m13 = mat1.m13 - v;
-            res.m14 = mat1.m14 - v;
-            res.m21 = mat1.m21 - v;
-            res.m22 = mat1.m22 - v;
-            res.m23 = mat1.m23 - v;
-            res.m24 = mat1.m24 - v;
-            res.m31 = mat1.m31 - v;
-            res.m32 = mat1.m32 - v;
-            res.m33 = mat1.m33 - v;
-            res.m34 = mat1.m34 - v;
-            res.m41 = mat1.m41 - v;
-            res.m42 = mat1.m42 - v;
-            res.m43 = mat1.m43 - v;
-            res.m44 = mat1.m44 - v;
+            res.m11 = v - mat1.m11;
+            res.m12 = v - mat1.m12;
+            res.m13 = v - mat1.m13;
+            res.m14 = v - mat1.m14;
+            res.m21 = v - mat1.m21;
+            res.m22 = v - mat1.m22;
+            res.m23 = v - mat1.m23;
+            res.m24 = v - mat1.m24;
+            res.m31 = v - mat1.m31;
+            res.m32 = v - mat1.m32;
+            res.m33 = v - mat1.m33;
+            res.m34 = v - mat1.m34;
+            res.m41 = v - mat1.m41;
+            res.m42 = v - mat1.m42;
+            res.m43 = v - mat1.m43;
+            res.m44 = v - mat1.m44;
             return res;
         }
 
@@ -1211,24 +1211,23 @@ namespace SelmeTix
 		/// </summary>
 		public static Matrix44D operator /(double v, Matrix44D mat1)
         {
-            v = 1 / v;
             Matrix44D res;
-            res.m11 = mat1.m11 * v;
-            res.m12 = mat1.m12 * v;
-            res.m13 = mat1.m13 * v;
-            res.m14 = mat1.m14 * v;
-            res.m21 = mat1.m21 * v;
-            res.m22 = mat1.m22 * v;
-            res.m23 = mat1.m23 * v;
-            res.m24 = mat1.m24 * v;
-            res.m31 = mat1.m31 * v;
-            res.m32 = mat1.m32 * v;
-            res.m33 = mat1.m33 * v;
-            res.m34 = mat1.m34 * v;
-            res.m41 = mat1.m41 * v;
-            res.m42 = mat1.m42 * v;
-            res.m43 = mat1.m43 * v;
-            res.m44 = mat1.m44 * v;
+            res.m11 = v / mat1.m11;
+            res.m12 = v / mat1.m12;
+            res.m13 = v / mat1.m13;
+            res.m14 = v / mat1.m14;
+            res.m21 = v / mat1.m21;
+            res.m22 = v / mat1.m22;
+            res.m23 = v / mat1.m23;
+            res.m24 = v / mat1.m24;
+            res.m31 = v / mat1.m31;
+            res.m32 = v / mat1.m32;
+            res.m33 = v / mat1.m33;
+            res.m34 = v / mat1.m34;
+            res.m41 = v / mat1.m41;
+            res.m42 = v / mat1.m42;
+            res.m43 = v / mat1.m43;
+            res.m44 = v / mat1.m44;
             return res;
         }
 
@@ -3406,22 +3405,22 @@ namespace SelmeTix
 
             result.m11 = x;
             result.m12 = 0;
-            result.m13 = a;
+            result.m13 = 0;
             result.m14 = 0;
 
             result.m21 = 0;
             result.m22 = y;
-            result.m23 = b;
+            result.m23 = 0;
             result.m24 = 0;
 
-            result.m31 = 0;
-            result.m32 = 0;
+            result.m31 = a;
+            result.m32 = b;
             result.m33 = c;
-            result.m34 = d;
+            result.m34 = -1;
 
             result.m41 = 0;
             result.m42 = 0;
-            result.m43 = -1;
+            result.m43 = d;
             result.m44 = 0;
         }
 
@@ -3447,22 +3446,22 @@ namespace SelmeTix
 
             result.m11 = x;
             result.m12 = 0;
-            result.m13 = a;
+            result.m13 = 0;
             result.m14 = 0;
 
             result.m21 = 0;
             result.m22 = y;
-            result.m23 = b;
+            result.m23 = 0;
             result.m24 = 0;
 
-            result.m31 = 0;
-            result.m32 = 0;
+            result.m31 = a;
+            result.m32 = b;
             result.m33 = c;
-            result.m34 = d;
+            result.m34 = -1;
 
             result.m41 = 0;
             result.m42 = 0;
-            result.m43 = -1;
+            result.m43 = d;
             result.m44 = 0;
 
             return result;
@@ -3783,7 +3782,8 @@ namespace SelmeTix
         /// <returns>A System.Int32 containing the hashcode for this instance.</returns>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            // Equals uses a tolerance, so matrices that compare equal must share one hash code.
+            return 0;
         }
 		#endregion
 
