@@ -648,25 +648,25 @@ namespace SelmeTix
         public static Matrix44F operator -(float v, Matrix44F mat1)
         {
             Matrix44F result;
-            result.m11 = mat1.m11 - v;
-            result.m12 = mat1.m12 - v;
-            result.m13 = mat1.m13 - v;
-            result.m14 = mat1.m14 - v;
+            result.m11 = v - mat1.m11;
+            result.m12 = v - mat1.m12;
+            result.m13 = v - mat1.m13;
+            result.m14 = v - mat1.m14;
 
-            result.m21 = mat1.m21 - v;
-            result.m22 = mat1.m22 - v;
-            result.m23 = mat1.m23 - v;
-            result.m24 = mat1.m24 - v;
+            result.m21 = v - mat1.m21;
+            result.m22 = v - mat1.m22;
+            result.m23 = v - mat1.m23;
+            result.m24 = v - mat1.m24;
 
-            result.m31 = mat1.m31 - v;
-            result.m32 = mat1.m32 - v;
-            result.m33 = mat1.m33 - v;
-            result.m34 = mat1.m34 - v;
+            result.m31 = v - mat1.m31;
+            result.m32 = v - mat1.m32;
+            result.m33 = v - mat1.m33;
+            result.m34 = v - mat1.m34;
 
-            result.m41 = mat1.m41 - v;
-            result.m42 = mat1.m42 - v;
-            result.m43 = mat1.m43 - v;
-            result.m44 = mat1.m44 - v;
+            result.m41 = v - mat1.m41;
+            result.m42 = v - mat1.m42;
+            result.m43 = v - mat1.m43;
+            result.m44 = v - mat1.m44;
             return result;
         }
 
@@ -1260,27 +1260,26 @@ namespace SelmeTix
         /// <returns>The result of the operation.</returns>
         public static Matrix44F operator /(float v, Matrix44F mat1)
         {
-            v = 1.0f / v;
             Matrix44F result;
-            result.m11 = mat1.m11 * v;
-            result.m12 = mat1.m12 * v;
-            result.m13 = mat1.m13 * v;
-            result.m14 = mat1.m14 * v;
+            result.m11 = v / mat1.m11;
+            result.m12 = v / mat1.m12;
+            result.m13 = v / mat1.m13;
+            result.m14 = v / mat1.m14;
 
-            result.m21 = mat1.m21 * v;
-            result.m22 = mat1.m22 * v;
-            result.m23 = mat1.m23 * v;
-            result.m24 = mat1.m24 * v;
+            result.m21 = v / mat1.m21;
+            result.m22 = v / mat1.m22;
+            result.m23 = v / mat1.m23;
+            result.m24 = v / mat1.m24;
 
-            result.m31 = mat1.m31 * v;
-            result.m32 = mat1.m32 * v;
-            result.m33 = mat1.m33 * v;
-            result.m34 = mat1.m34 * v;
+            result.m31 = v / mat1.m31;
+            result.m32 = v / mat1.m32;
+            result.m33 = v / mat1.m33;
+            result.m34 = v / mat1.m34;
 
-            result.m41 = mat1.m41 * v;
-            result.m42 = mat1.m42 * v;
-            result.m43 = mat1.m43 * v;
-            result.m44 = mat1.m44 * v;
+            result.m41 = v / mat1.m41;
+            result.m42 = v / mat1.m42;
+            result.m43 = v / mat1.m43;
+            result.m44 = v / mat1.m44;
             return result;
         }
 
@@ -3456,12 +3455,12 @@ namespace SelmeTix
             float m33 = -(farval + nearval) / (farval - nearval);
             float m34 = -(2.0f * farval * nearval) / (farval - nearval);
 
-            // The locals are not stored in the fields of the same name. Local m31 goes to
-            // result.m13, local m32 to result.m23, local m34 to result.m34, and -1 to result.m43.
-            result.m11 = m11; result.m12 = 0.0f; result.m13 = m31; result.m14 = 0.0f;
-            result.m21 = 0.0f; result.m22 = m22; result.m23 = m32; result.m24 = 0.0f;
-            result.m31 = 0.0f; result.m32 = 0.0f; result.m33 = m33; result.m34 = m34;
-            result.m41 = 0.0f; result.m42 = 0.0f; result.m43 = -1.0f; result.m44 = 0.0f;
+            // Row-vector layout: local m34 goes to result.m43, and -1 to result.m34, so w is
+            // -z.
+            result.m11 = m11; result.m12 = 0.0f; result.m13 = 0.0f; result.m14 = 0.0f;
+            result.m21 = 0.0f; result.m22 = m22; result.m23 = 0.0f; result.m24 = 0.0f;
+            result.m31 = m31; result.m32 = m32; result.m33 = m33; result.m34 = -1.0f;
+            result.m41 = 0.0f; result.m42 = 0.0f; result.m43 = m34; result.m44 = 0.0f;
         }
         /// <summary>
         /// Same as the out overload above; keep the two in step.
@@ -3476,10 +3475,10 @@ namespace SelmeTix
             float m34 = -(2.0f * farval * nearval) / (farval - nearval);
             Matrix44F result;
 
-            result.m11 = m11; result.m12 = 0.0f; result.m13 = m31; result.m14 = 0.0f;
-            result.m21 = 0.0f; result.m22 = m22; result.m23 = m32; result.m24 = 0.0f;
-            result.m31 = 0.0f; result.m32 = 0.0f; result.m33 = m33; result.m34 = m34;
-            result.m41 = 0.0f; result.m42 = 0.0f; result.m43 = -1.0f; result.m44 = 0.0f;
+            result.m11 = m11; result.m12 = 0.0f; result.m13 = 0.0f; result.m14 = 0.0f;
+            result.m21 = 0.0f; result.m22 = m22; result.m23 = 0.0f; result.m24 = 0.0f;
+            result.m31 = m31; result.m32 = m32; result.m33 = m33; result.m34 = -1.0f;
+            result.m41 = 0.0f; result.m42 = 0.0f; result.m43 = m34; result.m44 = 0.0f;
             return result;
         }
         #endregion
@@ -3894,8 +3893,8 @@ namespace SelmeTix
         /// <returns>The hash code.</returns>
         public override int GetHashCode()
         {
-            int code =  base.GetHashCode();
-            return code;
+            // Equals uses a tolerance, so matrices that compare equal must share one hash code.
+            return 0;
         }
         #endregion
         #region IEnumerable<float> Members
