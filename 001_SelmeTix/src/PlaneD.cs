@@ -195,7 +195,8 @@ namespace SelmeTix
         /// </summary>
         public Vec3DD Project(ref Vec3DD p)
         {
-            return p - this.m_normal.Normalize() * this.GetDistance(ref p);
+            PlaneD unit = this.Normalize();
+            return p - unit.m_normal * unit.GetDistance(ref p);
         }
     }
 }
