@@ -191,11 +191,11 @@ namespace SelmeTix
         }
 
         /// <summary>
-        /// Moves p along the unit normal by its signed distance.
+        /// Moves p along the normal by its signed distance onto the plane.
         /// </summary>
         public Vec3DF Project(ref Vec3DF p)
         {
-            return p - this.m_normal.Normalize() * this.GetDistance(ref p);
+            return p - this.m_normal * (this.GetDistance(ref p) / Vec3DF.Dot(ref this.m_normal, ref this.m_normal));
         }
     }
 }
