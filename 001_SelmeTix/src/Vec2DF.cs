@@ -11,6 +11,7 @@ namespace SelmeTix
     public struct Vec2DF : IEnumerable<float>, IEnumerable
     {
         public static readonly Vec2DF One = new Vec2DF(1f, 1f);
+        private static readonly System.Random s_random = new System.Random();
         public float x;
         public float y;
 
@@ -371,9 +372,13 @@ namespace SelmeTix
         /// </summary>
         public static Vec2DF Random(float size)
         {
-            System.Random random = new System.Random();
-            int rx = (random.Next() % 16384) - 8192;
-            int ry = (random.Next() % 16384) - 8192;
+            int rx;
+            int ry;
+            lock (s_random)
+            {
+                rx = (s_random.Next() % 16384) - 8192;
+                ry = (s_random.Next() % 16384) - 8192;
+            }
             Vec2DF result = new Vec2DF((float)rx, (float)ry);
             result.SelfNormalize();
             result *= size;
@@ -411,7 +416,8 @@ namespace SelmeTix
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            // Equals uses a tolerance, so vectors that compare equal must share one hash code.
+            return 0;
         }
 
         /// <summary>
