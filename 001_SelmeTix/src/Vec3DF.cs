@@ -583,7 +583,8 @@ namespace SelmeTix
 
 		public override int GetHashCode ()
 		{
-			return base.GetHashCode();
+			// Equals uses a tolerance, so vectors that compare equal must share one hash code.
+			return 0;
 		}
 
 		/// <summary>
