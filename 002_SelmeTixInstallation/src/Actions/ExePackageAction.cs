@@ -831,9 +831,9 @@ namespace SelmeTix.Installation.Actions
 
                                         uint burnRet = (uint)(buffer[0] | buffer[1] << 8 | buffer[2] << 16 | buffer[3] << 24);
                                         uint restartRet = 0;
-                                        // The restart flag is read only when the buffer is exactly
-                                        // 8 bytes; a buffer grown larger earlier leaves it at 0.
-                                        if (msgSize == 8 && buffer.Length == 8)
+                                        // The restart flag is read only when the message is exactly
+                                        // 8 bytes; a shorter message leaves it at 0.
+                                        if (msgSize == 8 && buffer.Length >= 8)
                                         {
                                             restartRet = (uint)(buffer[4] | buffer[5] << 8 | buffer[6] << 16 | buffer[7] << 24);
                                         }
