@@ -187,9 +187,11 @@ namespace SelmeTix.Installation.Actions {
 						}
 					}
 
-					// A short copy returns without disposing the open file, so the partial file
-					// stays on disk and the handle stays open.
+					// A short copy leaves the partial file on disk, but the open file is disposed
+					// first so Undo can remove it.
 					if (totalBytesRead != sizeOnDisk) {
+						file.Dispose();
+						file = null;
 						context.Engine.Logger.WriteError($"Failed to copy entire file '{ID}' hash 0x{FileTableHashCode.ToString("X")}. {totalBytesRead} bytes copied whereas {sizeOnDisk} was expected.");
 						return new ActionFinishedNoValidation(MSIErrorCodes.InvalidData);
 					}
