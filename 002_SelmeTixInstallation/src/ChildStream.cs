@@ -85,9 +85,9 @@ namespace SelmeTix.Installation {
 				targetLocation = this.m_offset + offset;
 				break;
 			case SeekOrigin.End:
-				// For End, a positive offset moves backwards from the end, unlike the usual Stream
+				// For End, a negative offset moves backwards from the end, as in the usual Stream
 				// meaning; the result is clamped into the window.
-				targetLocation = this.m_offset + this.m_length - offset;
+				targetLocation = this.m_offset + this.m_length + offset;
 				break;
 			default:
 				throw new ArgumentException("Invalid SeekOrigin value.");
