@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 namespace SelmeTix.Installation.Conditional
 {
@@ -369,7 +370,7 @@ namespace SelmeTix.Installation.Conditional
 			else if (long.TryParse(value, out long longVal)) {
 				newVal.SetValue(longVal);
 			}
-			else if (double.TryParse(value, out double doubleVal)) {
+			else if (double.TryParse(value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out double doubleVal)) {
 				newVal.SetValue(doubleVal);
 			}
 			else {
