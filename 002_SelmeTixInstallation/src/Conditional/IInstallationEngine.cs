@@ -73,7 +73,7 @@ namespace SelmeTix.Installation.Conditional
                     {
                         // A null string sorts before every other value and equals only another
                         // null string.
-                        return ((value.m_valueType != ExpressionValueType.String) || (value.m_strValue == null)) ? -1 : 0;
+                        return ((value.m_valueType == ExpressionValueType.String) && (value.m_strValue == null)) ? 0 : -1;
                     }
                     string input = value.ToString();
                     return string.Compare(m_strValue, input, comparison);
