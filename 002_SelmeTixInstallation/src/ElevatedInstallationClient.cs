@@ -132,6 +132,7 @@ namespace SelmeTix.Installation
             ElevatedInstallationPacketStream recvPktStream = null;
 
             ElevatedPacketStreamLogger engineLogger = null;
+            bool engineCreateFailed = false;
 
             try
             {
@@ -156,6 +157,7 @@ namespace SelmeTix.Installation
                 IInstallationEngine engine;
                 if(!createEngine(engineLogger, ref errCode, out engine))
                 {
+                    engineCreateFailed = true;
                     throw new Exception("Failed to create engine.");
                 }
                 
@@ -208,15 +210,18 @@ namespace SelmeTix.Installation
             }
             catch(Exception e)
             {
-                // On any failure, errCode is set to Failure, every stream created so far is
-                // disposed, and the method returns null.
+                // On any failure, errCode is set to Failure unless engine creation already set
+                // it, every stream created so far is disposed, and the method returns null.
                 var err = e.ToString();
                 if (engineLogger != null)
                 {
                     engineLogger.WriteError(err);
                 }
                 
-                errCode = MSIErrorCodes.Failure;
+                if (!engineCreateFailed)
+                {
+                    errCode = MSIErrorCodes.Failure;
+                }
                 if(engineLogger != null && engineLogger is IDisposable)
                 {
                     ((IDisposable)engineLogger).Dispose();
