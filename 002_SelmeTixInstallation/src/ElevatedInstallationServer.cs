@@ -158,8 +158,8 @@ namespace SelmeTix.Installation
 					// The connection waits start before the launch, so a child that connects at
 					// once is not missed.
 					Task[] tsks = new Task[] {
-						srvrRecv.WaitForConnectionAsync(cancel),
-						srvrSend.WaitForConnectionAsync(cancel),
+						srvrRecv.WaitForConnectionAsync(),
+						srvrSend.WaitForConnectionAsync(),
 					};
 
 					using (var proc = new Process())
