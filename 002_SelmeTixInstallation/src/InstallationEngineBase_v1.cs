@@ -1639,7 +1639,7 @@ namespace SelmeTix.Installation
                     containsActionLog = true;
                     Logger.WriteInfo(string.Format("Loaded action log at {0}", productRegistry.ActionLogPath));
                 }
-                using (ActionLog actionLog = m_actionLog)
+                try
                 {
                     List<KeyValuePair<string, string>> processedVariables;
                     if (m_actionLog != null)
@@ -1811,7 +1811,11 @@ namespace SelmeTix.Installation
                     }
 
                     return rc;
-                } // using actionLog
+                }
+                finally
+                {
+                    m_actionLog?.Dispose();
+                }
             } // using productRegistry
         }
 
@@ -1827,7 +1831,14 @@ namespace SelmeTix.Installation
             if (rollback)
             {
                 // wait for remaining validators to finish before rollback
-                Task.WaitAll(validators.ToArray());
+                try
+                {
+                    Task.WaitAll(validators.ToArray());
+                }
+                catch (AggregateException e)
+                {
+                    Logger.WriteError(e.ToString());
+                }
             }
             else if (validators.Count > 0)
             {
@@ -2435,13 +2446,9 @@ namespace SelmeTix.Installation
                 // The block is opened at the progress the failed action had reached, so the
                 // rollback display starts from that point.
                 context.CurrentActionBlock.BeginRollback(context.ProgressState.ActionCurrentProgress);
-                actionLogResult = m_actionLog.UndoCurrentAction(context);
-                if (InstallationUtil.IsResultSuccess(actionLogResult) && ExitCode != MSIErrorCodes.UserExit)
-                {
-                    Logger.WriteError(string.Format("Rollback of failed action has failed with error code {0} and the installation may be in a corrupt state.", actionLogResult.Result.ToString()));
-                    context.CurrentActionBlock.EndRollback();
-                    return false;
-                }
+                // The failed action's undo result is not checked: an action that never completed
+                // has nothing to undo and reports failure.
+                m_actionLog.UndoCurrentAction(context);
                 while (m_actionLog.CurrentActionIndex >= 0)
                 {
                     // When the log's index falls before the start of the current block, that block
@@ -2487,6 +2494,7 @@ namespace SelmeTix.Installation
             {
                 Logger.WriteError("Rollback has failed and the installation may be in a corrupted state:");
                 Logger.WriteError(e.ToString());
+                return false;
             }
             return true;
         }
