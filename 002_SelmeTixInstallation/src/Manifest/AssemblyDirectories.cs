@@ -132,6 +132,13 @@ namespace SelmeTix.Installation.Manifest
                         break;
                     }
 
+                    // A parent already on the stack means the chain loops back on itself.
+                    if (directoryStack.Contains(parentDir))
+                    {
+                        state.AddError(new BuildError(manifest, dir, $"Directory '{dir.ID}' has a circular parent chain through '{parentDir.ID}'."));
+                        break;
+                    }
+
                     dir = parentDir;
                 }
 
