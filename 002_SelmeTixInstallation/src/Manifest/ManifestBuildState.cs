@@ -273,9 +273,13 @@ namespace SelmeTix.Installation.Manifest
             {
                 tasks[i] = states[i].SerializableActions;
             }
-            // WaitAll throws AggregateException when any task faulted, so the status loop below
-            // runs only if none did.
-            Task.WaitAll(tasks);
+            // WaitAll throws AggregateException when any task faulted; it is caught here so the
+            // status loop below records the fault.
+            try
+            {
+                Task.WaitAll(tasks);
+            }
+            catch (AggregateException) { }
 
             foreach (var task in tasks)
             {
