@@ -781,6 +781,18 @@ namespace SelmeTix.Installation.Manifest
                     case ElemDirectoriesName:
                         LoadDirectories(curElem, m_product.Directories);
                         break;
+
+                    case "Features":
+                        elements.Features.AddRange(LoadFeatures(curElem));
+                        break;
+
+                    case "Dependencies":
+                        elements.Dependencies.AddRange(LoadDependencies(curElem));
+                        break;
+
+                    default:
+                        m_manifestErrors.Add(new UnknownElementManifestError(curElem));
+                        break;
                 }
             }
         }
@@ -1193,6 +1205,10 @@ namespace SelmeTix.Installation.Manifest
 
             var components = new List<Guid>();
             var componentGroups = new List<string>();
+            if (string.IsNullOrWhiteSpace(feature.ID))
+                m_manifestErrors.Add(new ManifestError(featureElem, "Features must have an ID."));
+            if (feature.DisplayName == null)
+                m_manifestErrors.Add(new ManifestError(featureElem, "Features must have a display name."));
             foreach (XNode childNode in featureElem.Nodes().ExcludeComments())
             {
                 if (!ParseElement(childNode, out var childElem))
@@ -1546,8 +1562,8 @@ namespace SelmeTix.Installation.Manifest
                     }
                     catch (Exception e)
                     {
-                        actions.SetException(e);
                         state.AddError(new BuildError(this, component, String.Format("Failed to build component {0} due to an exception:\n{1}", component.Guid, e.ToString())));
+                        actions.SetException(e);
                     }
                 });
 
@@ -1597,7 +1613,14 @@ namespace SelmeTix.Installation.Manifest
             // reads their results.
             var tasks = componentBuilds.ToArray();
             // Wait for all of the entries to build.
-            Task.WaitAll(tasks);
+            try
+            {
+                Task.WaitAll(tasks);
+            }
+            catch (AggregateException)
+            {
+                // Faulted builds have already recorded their errors and are skipped below.
+            }
 
             // The set of file hashes is created fresh for each feature, so only files that overlap
             // within the same feature are reported. If two components in one feature both produce
