@@ -551,8 +551,8 @@ namespace SelmeTix.Installation {
 		}
 
 		/// <summary>
-		/// Returns false if the version is already cached. A failing stream leaves a partial file
-		/// behind, and exceptions from the progress callback are swallowed.
+		/// Returns false if the version is already cached. A failing stream removes the partial
+		/// file, and exceptions from the progress callback are swallowed.
 		/// </summary>
 		public bool PutPackageInCache(Stream packageStream, Version version, Action<int> onBytesWritten = null) {
 			if (this.m_isDisposed) throw new ObjectDisposedException(this.GetType().Name);
@@ -562,17 +562,25 @@ namespace SelmeTix.Installation {
 			 
 			FileInfo fi = new FileInfo(Path.Combine(this.m_packageCache, GetPackageNameInCache(version)));
 			if (fi.Exists) return false;
+			Directory.CreateDirectory(this.m_packageCache);
 			using (FileStream destFile = fi.Open(FileMode.CreateNew, FileAccess.Write, FileShare.None)) {
 				byte[] buffer = new byte[4096];
 				int bytesRead;
-				while ((bytesRead = packageStream.Read(buffer, 0, buffer.Length)) > 0) {
-					destFile.Write(buffer, 0, bytesRead);
-					if (onBytesWritten != null) {
-						try {
-							onBytesWritten(bytesRead);
+				try {
+					while ((bytesRead = packageStream.Read(buffer, 0, buffer.Length)) > 0) {
+						destFile.Write(buffer, 0, bytesRead);
+						if (onBytesWritten != null) {
+							try {
+								onBytesWritten(bytesRead);
+							}
+							catch (Exception) { }
 						}
-						catch (Exception) { }
 					}
+				}
+				catch (Exception) {
+					destFile.Dispose();
+					fi.Delete();
+					throw;
 				}
 			}
 			return true;
@@ -583,17 +591,25 @@ namespace SelmeTix.Installation {
 			this.VerifyAccess(FileAccess.ReadWrite);
 			string path = Path.Combine(this.m_packageCache, GetPackageNameInCache(version));
 			if (File.Exists(path)) return false;
+			Directory.CreateDirectory(this.m_packageCache);
 			using (FileStream destFile = File.Open(path, FileMode.CreateNew, FileAccess.Write, FileShare.None)) {
 				byte[] buffer = new byte[4096];
 				int bytesRead;
-				while ((bytesRead = await packageStream.ReadAsync(buffer, 0, buffer.Length).ConfigureAwait(false)) > 0) {
-					await destFile.WriteAsync(buffer, 0, bytesRead).ConfigureAwait(false);
-					if (onBytesWritten != null) {
-						try {
-							onBytesWritten(bytesRead);
+				try {
+					while ((bytesRead = await packageStream.ReadAsync(buffer, 0, buffer.Length).ConfigureAwait(false)) > 0) {
+						await destFile.WriteAsync(buffer, 0, bytesRead).ConfigureAwait(false);
+						if (onBytesWritten != null) {
+							try {
+								onBytesWritten(bytesRead);
+							}
+							catch (Exception) { }
 						}
-						catch (Exception) { }
 					}
+				}
+				catch (Exception) {
+					destFile.Dispose();
+					File.Delete(path);
+					throw;
 				}
 			}
 			return true;
