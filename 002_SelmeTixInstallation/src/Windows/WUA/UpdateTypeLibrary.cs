@@ -121,12 +121,12 @@ namespace SelmeTix.Installation.Windows.WUA {
 	[ComImport, Guid ("68F1C6F9-7ECC-4666-A464-247FE12496C3"), TypeLibType (TypeLibTypeFlags.FHidden | TypeLibTypeFlags.FDual | TypeLibTypeFlags.FNonExtensible | TypeLibTypeFlags.FDispatchable), InterfaceType (ComInterfaceType.InterfaceIsIDispatch)]
 	public interface IUpdateDownloader {
 		/// <summary>
-		/// The job is returned through an out parameter. The result is collected later by passing
+		/// The job is returned by the call. The result is collected later by passing
 		/// that same job to EndDownload.
 		/// </summary>
 		[DispId (1610743813)]
-		void BeginDownload ([In, MarshalAs (UnmanagedType.Interface)] IDownloadProgressChangedCallback onProgressChanged, [In, MarshalAs (UnmanagedType.Interface)] IDownloadCompletedCallback onCompleted, [In] [param: MarshalAs (UnmanagedType.Struct)] object state, [Out]
-		[MarshalAs (UnmanagedType.Interface)] out IDownloadJob retval);
+		[return: MarshalAs (UnmanagedType.Interface)]
+		IDownloadJob BeginDownload ([In, MarshalAs (UnmanagedType.Interface)] IDownloadProgressChangedCallback onProgressChanged, [In, MarshalAs (UnmanagedType.Interface)] IDownloadCompletedCallback onCompleted, [In] [param: MarshalAs (UnmanagedType.Struct)] object state);
 		[DispId (1610743814)]
 		IDownloadJob Download ();
 		[DispId (1610743815)]
