@@ -93,7 +93,7 @@ namespace SelmeTix.WebFrontend
             var bootstrapperInfo = await GetInstallationBootstrapperUrl()
                 .ConfigureAwait(false);
 
-            if (bootstrapperInfo.IsSuccess)
+            if (bootstrapperInfo.IsSuccess && bootstrapperInfo.Object != null)
             {
                 using (var downloadStream = await m_client.GetStreamAsync(bootstrapperInfo.Object.Url)
                     .ConfigureAwait(false))
