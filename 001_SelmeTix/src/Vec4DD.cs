@@ -69,6 +69,7 @@ namespace SelmeTix
         /// Define a vector with all components set to one.
         /// </summary>
         public static readonly Vec4DD One = new Vec4DD(1.0);
+        private static readonly System.Random s_random = new System.Random();
         /// <summary>
         /// Defines a unit vector that points into the X-direction (sometimes referred to as "right").
         /// </summary>
@@ -830,8 +831,11 @@ namespace SelmeTix
         {
             // The fields of the vector this is called on are never read. Each component starts in
             // [0, 1) from Random.NextDouble.
-            Random r = new Random();
-            Vec4DD v = new Vec4DD(r.NextDouble(), r.NextDouble(), r.NextDouble(), r.NextDouble());
+            Vec4DD v;
+            lock (s_random)
+            {
+                v = new Vec4DD(s_random.NextDouble(), s_random.NextDouble(), s_random.NextDouble(), s_random.NextDouble());
+            }
             // Maps each component from [0, 1) to [-1, 1) before normalizing, so every sign
             // combination can occur.
             v = v * 2.0f - 1.0f;
@@ -887,7 +891,8 @@ namespace SelmeTix
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            // Equals uses a tolerance, so vectors that compare equal must share one hash code.
+            return 0;
         }
         /// <summary>
         /// Yields x, y, z, w in indexer order. The iterator holds a copy of this struct taken when
