@@ -69,6 +69,7 @@ namespace SelmeTix
         /// Define a vector with all components set to one.
         /// </summary>
         public static readonly Vec4DF One = new Vec4DF(1.0f);
+        private static readonly System.Random s_random = new System.Random();
         /// <summary>
         /// Defines a unit vector that points into the X-direction (sometimes referred to as "right").
         /// </summary>
@@ -844,10 +845,13 @@ namespace SelmeTix
         public Vec4DF Random(float length)
         {
             // The fields of the vector this is called on are never read.
-            Random r = new Random();
             // NextDouble is narrowed to float, and a value just below 1 can round up to 1.0f, so a
             // component lies in [0, 1].
-            Vec4DF v = new Vec4DF((float)r.NextDouble(), (float)r.NextDouble(), (float)r.NextDouble(), (float)r.NextDouble());
+            Vec4DF v;
+            lock (s_random)
+            {
+                v = new Vec4DF((float)s_random.NextDouble(), (float)s_random.NextDouble(), (float)s_random.NextDouble(), (float)s_random.NextDouble());
+            }
             // Maps each component to roughly [-1, 1] so every sign combination can occur.
             v = v * 2.0f - 1.0f;
             // If all four components come out zero, the vector stays zero and so does the result.
@@ -902,7 +906,8 @@ namespace SelmeTix
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            // Equals uses a tolerance, so vectors that compare equal must share one hash code.
+            return 0;
         }
 
         /// <summary>
