@@ -23,6 +23,7 @@ namespace SelmeTix
 
         /// <summary>单位向量</summary>
         public static readonly Vec2DI One = new Vec2DI(1, 1);
+        private static readonly System.Random s_random = new System.Random();
 
         #endregion
         #region Properties
@@ -371,9 +372,11 @@ namespace SelmeTix
         public static Vec2DI Random()
         {
             // Both components come from Random.Next, so each lies in [0, int.MaxValue), and
-            // negatives never occur. A new generator is created on every call.
-            Random random = new Random();
-            return new Vec2DI(random.Next(), random.Next());
+            // negatives never occur. One generator serves every call.
+            lock (s_random)
+            {
+                return new Vec2DI(s_random.Next(), s_random.Next());
+            }
         }
 #endregion
 
@@ -1052,7 +1055,8 @@ namespace SelmeTix
 #region Object Overrides
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            // Equals uses a tolerance, so vectors that compare equal must share one hash code.
+            return 0;
         }
 #endregion
 #region IEnumerable Members
