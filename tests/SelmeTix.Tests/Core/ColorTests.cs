@@ -49,6 +49,12 @@ namespace SelmeTix.Tests
         {
             var black = new ColorF(0, 0, 0);
             Assert.Equal(-1f, ColorF.RGBtoHSV(ref black).x);
+            var grayRgb = new ColorF(0.4f, 0.4f, 0.4f);
+            Assert.Equal(0f, ColorF.RGBtoHSV(ref grayRgb).x);
+            var none = new Vec3DF(0, 0, 0);
+            Assert.True(none == ColorB.DecodeFromRGBE(ColorB.EncodeToRGBE(ref none)));
+            ColorF blackRgbe = ColorF.EncodeToRGBE(ref none);
+            Assert.True(none == ColorF.DecodeFromRGBE(ref blackRgbe));
             var gray = new Vec3DF(123, 0, 0.4f);
             Assert.True(new ColorF(0.4f, 0.4f, 0.4f) == ColorF.HSVtoRGB(ref gray));
 

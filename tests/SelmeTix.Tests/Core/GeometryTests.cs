@@ -95,6 +95,10 @@ namespace SelmeTix.Tests
             Near.Eq(0.0, fromPoints.GetDistance(new Vec3DD(5, 2, -3)));
             Near.Eq(3.0, System.Math.Abs(fromPoints.GetDistance(new Vec3DD(5, 5, -3))));
             Near.Eq(new Vec3DD(0, 2, 0), plane.Project(ref above));
+            // A normal that is not of unit length projects onto the plane too.
+            Near.Eq(new Vec3DD(0, 2, 0), new PlaneD(0, 2, 0, -4).Project(ref above));
+            Vec3DF aboveF = new Vec3DF(0, 5, 0);
+            Near.Eq(new Vec3DF(0, 2, 0), new PlaneF(0, 2, 0, -4).Project(ref aboveF));
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Xunit;
 
 namespace SelmeTix.Tests
@@ -74,6 +75,21 @@ namespace SelmeTix.Tests
             Quaternion.CreateFromYawPitchRoll(0.3f, -0.7f, 1.1f, out Quaternion qf);
             Near.Eq(md, new Matrix44D(new Matrix44F(qf)));
             Near.Eq(md, new Matrix44D(Matrix44F.Transform(Matrix44F.Identity, qf)));
+        }
+
+        [Fact]
+        public void ScalarsOnTheLeftAndFrustumsWorkOnRowVectors()
+        {
+            Near.Eq(new Matrix44D(5) - Matrix44D.Identity, 5.0 - Matrix44D.Identity);
+            Near.Eq(new Matrix44D(2), 8.0 / new Matrix44D(4));
+            Near.Eq(new Matrix44D(new Matrix44F(5) - Matrix44F.Identity), new Matrix44D(5f - Matrix44F.Identity));
+            Near.Eq(new Matrix44D(2), new Matrix44D(8f / new Matrix44F(4)));
+
+            // An off-center frustum maps its near corners to -1 and 1 and its far plane to depth 1.
+            Matrix44D.CreateFrustum(0, 2, 0, 2, 1, 3, out Matrix44D frustum);
+            Near.Eq(new Vec3DD(1, 1, -1), Matrix44D.Project(frustum, new Vec3DD(2, 2, -1)));
+            Near.Eq(new Vec3DD(-1, -1, 1), Matrix44D.Project(Matrix44D.CreateFrustum(0, 2, 0, 2, 1, 3), new Vec3DD(0, 0, -3)));
+            Near.Eq(new Vec3DF(1, 1, -1), Matrix44F.Project(Matrix44F.CreateFrustum(0, 2, 0, 2, 1, 3), new Vec3DF(2, 2, -1)));
         }
 
         [Fact]
@@ -164,6 +180,14 @@ namespace SelmeTix.Tests
             var v = new Vec2DF(0, 0);
             Assert.Equal(0f, v.SelfNormalize());
             Assert.True(new Vec2DF(0, 0) == v);
+        }
+
+        [Fact]
+        public void NearlyEqualVectorsAreOneKeyAndRandomVectorsDiffer()
+        {
+            Assert.Contains(new Vec3DF(1.00005f, 2, 3), new HashSet<Vec3DF> { new Vec3DF(1, 2, 3) });
+            Assert.Contains(new Vec3DD(1.00005, 2, 3), new HashSet<Vec3DD> { new Vec3DD(1, 2, 3) });
+            Assert.NotEqual(Vec2DF.Random(1), Vec2DF.Random(1));
         }
     }
 }

@@ -1,6 +1,8 @@
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using SelmeTix.Installation.Conditional;
 using Xunit;
 
@@ -24,6 +26,21 @@ namespace SelmeTix.Tests.Installation
 
             Assert.False(expression.IsValidExpression);
             Assert.Equal(error, expression.Errors.Select(e => e.Message).FirstOrDefault() ?? "");
+        }
+
+        [Fact]
+        public void ReadsADotDecimalUnderACommaDecimalCulture()
+        {
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.False(Parse("3 < 2.5").Execute(null));
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
     }
 }

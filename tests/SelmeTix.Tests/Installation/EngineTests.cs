@@ -420,6 +420,15 @@ namespace SelmeTix.Tests.Installation
             Assert.False(InstallationEngine.OpenPackageInCache(0, patch, InstallationHive.CurrentUser, info, out string dropped));
             Assert.Null(dropped);
             Assert.False(File.Exists(cached));
+
+            // A copy whose source fails leaves no package behind.
+            using (ProductInstallationRegistry product = new WindowsInstallationRegistry(InstallationHive.CurrentUser).OpenProductRegistry(0, FileAccess.ReadWrite))
+            {
+                var broken = new MemoryStream();
+                broken.Dispose();
+                Assert.Throws<ObjectDisposedException>(() => product.PutPackageInCache(broken, patch.Version));
+                Assert.False(product.HasPackageInCache(patch.Version));
+            }
         }
     }
 }

@@ -79,7 +79,8 @@ namespace SelmeTix.Tests.Installation
             string xml = ProductXml.Replace("DisplayName='Sample' ", "")
                 .Replace("<File ID='Readme'", "<File Colour='red'")
                 .Replace("Name='Product1'", "Name='Product1' ID2='x'")
-                .Replace("@(SourceDir)/app.sh", "@(Missing)/app.sh");
+                .Replace("@(SourceDir)/app.sh", "@(Missing)/app.sh")
+                .Replace("<Feature ID='Main' ", "<Feature ");
 
             string[] errors = Load(xml).ManifestErrors.Select(e => e.Message).ToArray();
 
@@ -90,6 +91,7 @@ namespace SelmeTix.Tests.Installation
                 "Invalid preprocessor definition '@(Missing)/app.sh':\nUndefined variable 'Missing'.",
                 "Unknown attribute 'Colour'.",
                 "Files must have an ID.",
+                "Features must have an ID.",
             }, errors);
         }
 
@@ -139,6 +141,12 @@ namespace SelmeTix.Tests.Installation
                 "Component " + ComponentGuid + " has an invalid directory 'NoSuchDir'.",
                 "File '" + Path.Combine(m_dir, "readme.txt") + "' could not be found.",
             }, state.Errors.Select(e => e.Message).OrderBy(m => m));
+
+            // Directories whose parents loop back are reported, not walked forever.
+            File.WriteAllText(Path.Combine(m_dir, "readme.txt"), "readme");
+            state = Load(ProductXml.Replace("<Directories>", "<Directories><DirectoryRef ID='LoopB'><Directory ID='LoopA' Name='a' /></DirectoryRef><DirectoryRef ID='LoopA'><Directory ID='LoopB' Name='b' /></DirectoryRef>")).BuildDeployment(package);
+            Assert.Equal("Directory 'LoopB' has a circular parent chain through 'LoopA'.", Assert.Single(state.Errors).Message);
+            Assert.Equal(0, package.Length);
         }
 
         [Fact]
