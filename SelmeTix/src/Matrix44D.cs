@@ -1707,7 +1707,7 @@ namespace SelmeTix
         {
             // yScale is the cotangent of fovy / 2. Example: fovy = pi/2 gives 1, and aspect 2 then
             // gives xScale 0.5. A fovy of 0 makes the tangent 0 and the scale infinite.
-            double yScale = 1.0f / (double)System.Math.Tan(fovy * 0.5f);
+            double yScale = 1.0f / System.Math.Tan(fovy * 0.5f);
             double xScale = yScale / aspect;
             result.m11 = xScale;
             result.m12 = 0.0d;
@@ -2967,7 +2967,7 @@ namespace SelmeTix
 			if (lengthSquared < 0.0001f)
 				difference = cameraForwardVector != null ? -cameraForwardVector.Value : Vec3DD.Forward;
 			else
-				Vec3DD.Multiply(ref difference, 1.0f / (double)System.Math.Sqrt(lengthSquared), out difference);
+				Vec3DD.Multiply(ref difference, 1.0f / System.Math.Sqrt(lengthSquared), out difference);
 
 			Vec3DD y;
 			Vec3DD o;
@@ -3055,7 +3055,7 @@ namespace SelmeTix
 			if (lengthSquared < 0.0001)
 				difference = cameraForwardVector != null ? -cameraForwardVector.Value : Vec3DD.Forward;
 			else
-				Vec3DD.Multiply(ref difference, 1.0f / (double)System.Math.Sqrt(lengthSquared), out difference);
+				Vec3DD.Multiply(ref difference, 1.0f / System.Math.Sqrt(lengthSquared), out difference);
 
 			Vec3DD y;
 			Vec3DD o;
@@ -3620,7 +3620,7 @@ namespace SelmeTix
             // sin a and cos a, both scaled by the size of u_i. The result lies between -pi and pi.
             // When the axis was flipped, the angle flips with it and describes the same rotation.
             // At a half turn cos a = -1 and the result is pi.
-            double angle = (double)System.Math.Atan2((double)(0.5f) * mid, fOnePlusTrace * axis[i]);
+            double angle = System.Math.Atan2((double)(0.5f) * mid, fOnePlusTrace * axis[i]);
 
             // If the axis came out with zero length, UnitY and 0 are returned, as for the
             // identity.

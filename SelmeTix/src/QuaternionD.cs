@@ -689,8 +689,8 @@ namespace SelmeTix
             // Example: axis (0, 0, 1) with angle pi/2 gives (0, 0, 0.7071, 0.7071). An angle of 2
             // pi gives w = -1, which is the same rotation as the identity.
             double halfAngle = angle * 0.5;
-            double s = (double)System.Math.Sin(halfAngle);
-            double c = (double)System.Math.Cos(halfAngle);
+            double s = System.Math.Sin(halfAngle);
+            double c = System.Math.Cos(halfAngle);
 
             result.x = axis.x * s;
             result.y = axis.y * s;
@@ -708,8 +708,8 @@ namespace SelmeTix
         {
             // This is the same as the ref overload above; a change to one must go into both.
             double halfAngle = angle * 0.5;
-            double s = (double)System.Math.Sin(halfAngle);
-            double c = (double)System.Math.Cos(halfAngle);
+            double s = System.Math.Sin(halfAngle);
+            double c = System.Math.Cos(halfAngle);
 
             QuaternionD result;
             result.x = axis.x * s;
@@ -990,7 +990,7 @@ namespace SelmeTix
             // (0, 0, 0.5, 0.5). That renormalizes to (0, 0, 0.7071, 0.7071), which is 90 degrees
             // about Z.
             dot = result.x * result.x + result.y * result.y + result.z * result.z + result.w * result.w;
-            dot = 1 / (double)Math.Sqrt(dot);
+            dot = 1 / Math.Sqrt(dot);
             result.x *= dot;
             result.y *= dot;
             result.z *= dot;
@@ -1036,7 +1036,7 @@ namespace SelmeTix
                 result.w = invAmount * quaternion1.w - amount * quaternion2.w;
             }
             dot = result.x * result.x + result.y * result.y + result.z * result.z + result.w * result.w;
-            dot = 1 / (double)Math.Sqrt(dot);
+            dot = 1 / Math.Sqrt(dot);
             result.x *= dot;
             result.y *= dot;
             result.z *= dot;
@@ -1158,7 +1158,7 @@ namespace SelmeTix
             // infinity is NaN. Example: (0, 0, 3, 4) becomes (0, 0, 0.6, 0.8).
             double factor = x * x + y * y + z * z + w * w;
 
-            factor = 1f / (double)Math.Sqrt(factor);
+            factor = 1f / Math.Sqrt(factor);
 
             x *= factor;
             y *= factor;
@@ -1176,7 +1176,7 @@ namespace SelmeTix
             // This is the same as SelfNormalize, written to a separate result.
             double factor = quaternion.x * quaternion.x + quaternion.y * quaternion.y + quaternion.z * quaternion.z + quaternion.w * quaternion.w;
 
-            factor = 1f / (double)System.Math.Sqrt(factor);
+            factor = 1f / System.Math.Sqrt(factor);
 
             result.x = quaternion.x * factor;
             result.y = quaternion.y * factor;
@@ -1194,7 +1194,7 @@ namespace SelmeTix
             // This is the same as the ref overload above.
             double factor = quaternion.x * quaternion.x + quaternion.y * quaternion.y + quaternion.z * quaternion.z + quaternion.w * quaternion.w;
 
-            factor = 1f / (double)Math.Sqrt(factor);
+            factor = 1f / Math.Sqrt(factor);
 
             QuaternionD result;
             result.x = quaternion.x * factor;
@@ -1247,11 +1247,11 @@ namespace SelmeTix
                 // The weights are sin((1 - t) theta) / sin theta and sin(t theta) / sin theta.
                 // Example: a dot product of 0 gives theta = pi/2, and at amount 0.5 both weights
                 // are sin(pi/4) = 0.7071.
-                double acos = (double)System.Math.Acos(dot);
+                double acos = System.Math.Acos(dot);
                 double invSin = (double)(1.0 / System.Math.Sin(acos));
 
-                invFactor = (double)System.Math.Sin((1.0f - amount) * acos) * invSin;
-                opposite = flag ? (double)-System.Math.Sin(amount * acos) * invSin : (double)System.Math.Sin(amount * acos) * invSin;
+                invFactor = System.Math.Sin((1.0f - amount) * acos) * invSin;
+                opposite = flag ? -System.Math.Sin(amount * acos) * invSin : System.Math.Sin(amount * acos) * invSin;
             }
 
             result.x = invFactor * quaternion1.x + opposite * quaternion2.x;
@@ -1292,11 +1292,11 @@ namespace SelmeTix
             }
             else
             {
-                double acos = (double)System.Math.Acos(dot);
+                double acos = System.Math.Acos(dot);
                 double invSin = (double)(1.0 / System.Math.Sin(acos));
 
-                invFactor = (double)System.Math.Sin((1.0f - amount) * acos) * invSin;
-                opposite = flag ? (double)-System.Math.Sin(amount * acos) * invSin : (double)System.Math.Sin(amount * acos) * invSin;
+                invFactor = System.Math.Sin((1.0f - amount) * acos) * invSin;
+                opposite = flag ? -System.Math.Sin(amount * acos) * invSin : System.Math.Sin(amount * acos) * invSin;
             }
 
             result.x = invFactor * quaternion1.x + opposite * quaternion2.x;
@@ -1375,13 +1375,13 @@ namespace SelmeTix
             // The quaternion must be unit length; w outside [-1, 1] makes Acos return NaN. The
             // angle 2 acos(w) lies in [0, 2 pi]. Example: (0, 0, 0.7071, 0.7071) gives angle pi/2
             // and axis (0, 0, 1).
-            double angle = 2 * (double)System.Math.Acos((double)w);
+            double angle = 2 * System.Math.Acos((double)w);
 
             // The vector part is sin(angle / 2) times the axis, and sqrt(1 - w*w) is that sine for
             // a unit quaternion. SelfNormalize then absorbs rounding.
-            axis.x = x / (double)System.Math.Sqrt((double)1 - w * w);
-            axis.y = y / (double)System.Math.Sqrt((double)1 - w * w);
-            axis.z = z / (double)System.Math.Sqrt((double)1 - w * w);
+            axis.x = x / System.Math.Sqrt((double)1 - w * w);
+            axis.y = y / System.Math.Sqrt((double)1 - w * w);
+            axis.z = z / System.Math.Sqrt((double)1 - w * w);
             axis.SelfNormalize();
 
             return angle;
@@ -1425,7 +1425,7 @@ namespace SelmeTix
                 // sin(halfTheta), and the half angle is scaled by t. Example: 60 degrees about Y
                 // is (0, 0.5, 0, 0.8660), so halfTheta = pi/6. With t = 0.5 the result is (0,
                 // 0.2588, 0, 0.9659), which is 30 degrees about Y.
-                double halfTheta = (double)Math.Acos(quaternion.w);
+                double halfTheta = Math.Acos(quaternion.w);
                 double invSineHalfTheta = 1 / Math.Sin(halfTheta);
 
                 double x0 = quaternion.x * invSineHalfTheta;
@@ -1471,7 +1471,7 @@ namespace SelmeTix
             }
             else
             {
-                double halfTheta = (double)Math.Acos(quaternion.w);
+                double halfTheta = Math.Acos(quaternion.w);
                 double invSineHalfTheta = 1 / Math.Sin(halfTheta);
 
                 double x0 = quaternion.x * invSineHalfTheta;

@@ -56,14 +56,14 @@ namespace SelmeTix.WebFrontend
             }
 
             return await m_client.GetDataAsync<PatchEntry[]>(string.Format("{0}?productID={1}&platform={2}&offset={3}&count={4}",
-                    NewsPath, productID, (short)(int)platform, offset, count))
+                    NewsPath, productID, (short)platform, offset, count))
                 .ConfigureAwait(false);
         }
 
         public async Task<WebAPIResult<PatchEntry>> GetLatestVersionAsync(int productID, ProductPlatform platform)
         {
             return await m_client.GetDataAsync<PatchEntry>(string.Format("{0}?productID={1}&platform={2}",
-                    LatestVersionPath, productID, (short)(int)platform))
+                    LatestVersionPath, productID, (short)platform))
                 .ConfigureAwait(false);
         }
 
@@ -71,14 +71,14 @@ namespace SelmeTix.WebFrontend
             Version currentVersion)
         {
             return await m_client.GetDataAsync<PatchEntry[]>(string.Format("{0}?productID={1}&platform={2}&currentVersion={3}",
-                    PatchesPath, productID, (short)(int)platform, HttpUtility.UrlEncode(currentVersion.SetUnusedToZero().ToString())))
+                    PatchesPath, productID, (short)platform, HttpUtility.UrlEncode(currentVersion.SetUnusedToZero().ToString())))
                 .ConfigureAwait(false);
         }
 
         public async Task<Stream> DownloadAsync(int productID, ProductPlatform platform, bool isPatch)
         {
             return await m_client.GetStreamAsync(string.Format("{0}?productID={1}&platform={2}&isPatch={3}",
-                    DownloadPath, productID, (short)(int)platform, isPatch))
+                    DownloadPath, productID, (short)platform, isPatch))
                 .ConfigureAwait(false);
         }
         
