@@ -8,6 +8,12 @@ namespace SelmeTix
     public static class MathHelper
     {
         /// <summary>
+        /// One generator for the Random methods of the vector types. Generators created in the
+        /// same tick repeat one sequence; System.Random is not thread-safe, so users lock on it.
+        /// </summary>
+        internal static readonly System.Random Random = new System.Random();
+
+        /// <summary>
         /// Clamps a value to the range 0-1.
         /// </summary>
         /// <param name="value">The value to clamp.</param>

@@ -11,7 +11,6 @@ namespace SelmeTix
     public struct Vec2DF : IEnumerable<float>, IEnumerable
     {
         public static readonly Vec2DF One = new Vec2DF(1f, 1f);
-        private static readonly System.Random s_random = new System.Random();
         public float x;
         public float y;
 
@@ -374,10 +373,10 @@ namespace SelmeTix
         {
             int rx;
             int ry;
-            lock (s_random)
+            lock (MathHelper.Random)
             {
-                rx = (s_random.Next() % 16384) - 8192;
-                ry = (s_random.Next() % 16384) - 8192;
+                rx = (MathHelper.Random.Next() % 16384) - 8192;
+                ry = (MathHelper.Random.Next() % 16384) - 8192;
             }
             Vec2DF result = new Vec2DF((float)rx, (float)ry);
             result.SelfNormalize();

@@ -69,7 +69,6 @@ namespace SelmeTix
         /// Define a vector with all components set to one.
         /// </summary>
         public static readonly Vec4DD One = new Vec4DD(1.0);
-        private static readonly System.Random s_random = new System.Random();
         /// <summary>
         /// Defines a unit vector that points into the X-direction (sometimes referred to as "right").
         /// </summary>
@@ -832,9 +831,9 @@ namespace SelmeTix
             // The fields of the vector this is called on are never read. Each component starts in
             // [0, 1) from Random.NextDouble.
             Vec4DD v;
-            lock (s_random)
+            lock (MathHelper.Random)
             {
-                v = new Vec4DD(s_random.NextDouble(), s_random.NextDouble(), s_random.NextDouble(), s_random.NextDouble());
+                v = new Vec4DD(MathHelper.Random.NextDouble(), MathHelper.Random.NextDouble(), MathHelper.Random.NextDouble(), MathHelper.Random.NextDouble());
             }
             // Maps each component from [0, 1) to [-1, 1) before normalizing, so every sign
             // combination can occur.

@@ -69,7 +69,6 @@ namespace SelmeTix
         /// Define a vector with all components set to one.
         /// </summary>
         public static readonly Vec4DF One = new Vec4DF(1.0f);
-        private static readonly System.Random s_random = new System.Random();
         /// <summary>
         /// Defines a unit vector that points into the X-direction (sometimes referred to as "right").
         /// </summary>
@@ -848,9 +847,9 @@ namespace SelmeTix
             // NextDouble is narrowed to float, and a value just below 1 can round up to 1.0f, so a
             // component lies in [0, 1].
             Vec4DF v;
-            lock (s_random)
+            lock (MathHelper.Random)
             {
-                v = new Vec4DF((float)s_random.NextDouble(), (float)s_random.NextDouble(), (float)s_random.NextDouble(), (float)s_random.NextDouble());
+                v = new Vec4DF((float)MathHelper.Random.NextDouble(), (float)MathHelper.Random.NextDouble(), (float)MathHelper.Random.NextDouble(), (float)MathHelper.Random.NextDouble());
             }
             // Maps each component to roughly [-1, 1] so every sign combination can occur.
             v = v * 2.0f - 1.0f;

@@ -23,7 +23,6 @@ namespace SelmeTix
 
         /// <summary>单位向量</summary>
         public static readonly Vec2DI One = new Vec2DI(1, 1);
-        private static readonly System.Random s_random = new System.Random();
 
         #endregion
         #region Properties
@@ -373,9 +372,9 @@ namespace SelmeTix
         {
             // Both components come from Random.Next, so each lies in [0, int.MaxValue), and
             // negatives never occur. One generator serves every call.
-            lock (s_random)
+            lock (MathHelper.Random)
             {
-                return new Vec2DI(s_random.Next(), s_random.Next());
+                return new Vec2DI(MathHelper.Random.Next(), MathHelper.Random.Next());
             }
         }
 #endregion
