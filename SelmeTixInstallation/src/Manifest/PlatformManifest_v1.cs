@@ -783,11 +783,8 @@ namespace SelmeTix.Installation.Manifest
                         break;
 
                     case "Features":
-                        elements.Features.AddRange(LoadFeatures(curElem));
-                        break;
-
                     case "Dependencies":
-                        elements.Dependencies.AddRange(LoadDependencies(curElem));
+                        ParseProductElement(curElem, elements);
                         break;
 
                     default:
