@@ -1377,6 +1377,14 @@ namespace SelmeTix
             // and axis (0, 0, 1).
             double angle = 2 * System.Math.Acos((double)w);
 
+            // At w = 1 or -1 there is no rotation and the vector part is zero, so the division
+            // below would give NaN. UnitY is reported then, as Matrix44D.ToAxisAngle does.
+            if (w * w == 1)
+            {
+                axis = Vec3DD.UnitY;
+                return angle;
+            }
+
             // The vector part is sin(angle / 2) times the axis, and sqrt(1 - w*w) is that sine for
             // a unit quaternion. SelfNormalize then absorbs rounding.
             axis.x = x / System.Math.Sqrt((double)1 - w * w);

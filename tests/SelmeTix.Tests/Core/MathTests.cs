@@ -169,6 +169,9 @@ namespace SelmeTix.Tests
             Near.Eq(QuaternionD.CreateFromAxisAngle(Vec3DF.UnitZ, 0.2), QuaternionD.Power(a, 0.5));
             Near.Eq(0.4, a.ToAxisAngle(out Vec3DD axis));
             Near.Eq(new Vec3DD(0, 0, 1), axis);
+            // No rotation has no axis of its own; UnitY stands in, as for a matrix.
+            Near.Eq(0.0, QuaternionD.Identity.ToAxisAngle(out Vec3DD identityAxis));
+            Near.Eq(Vec3DD.UnitY, identityAxis);
         }
 
         [Fact]
