@@ -436,7 +436,9 @@ namespace SelmeTix.Installation.Conditional
 					AppendRawChar(ch);
 					floatMarker = true;
 				}
-				else if (char.IsWhiteSpace((char)ch)) {
+				else if (char.IsWhiteSpace((char)ch) || ")<>=!~&|?:".IndexOf((char)ch) >= 0) {
+					// White space, a closing parenthesis or the start of an operator ends the
+					// number and begins the next token, so "(1)" lexes as "( 1 )" does.
 					PutChar(ch);
 					break;
 				}

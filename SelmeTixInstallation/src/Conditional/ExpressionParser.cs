@@ -10,8 +10,8 @@ namespace SelmeTix.Installation.Conditional
 	public class ExpressionParser : IDisposable
 	{
 		/// <summary>
-		/// Errors are kept for the life of the parser. The same list object is handed to every
-		/// ConditionalExpression this parser creates.
+		/// Errors of the current parse. Each Parse call starts a new list and hands it to the
+		/// ConditionalExpression it creates.
 		/// </summary>
 		private List<ParsingError> m_errors = new List<ParsingError>();
 		/// <summary>
@@ -29,6 +29,7 @@ namespace SelmeTix.Installation.Conditional
 		public ConditionalExpression Parse(Stream stream)
 		{
 			m_lexer.Reset(stream);
+			m_errors = new List<ParsingError>();
 			// The lexer's own Errors, such as bad escapes, are not merged into this list.
 			return new ConditionalExpression(ParseExpression(), m_errors);
 		}
@@ -163,7 +164,7 @@ namespace SelmeTix.Installation.Conditional
 		}
 		
 		/// <summary>
-		/// factor | !expression
+		/// factor | !unary_not
 		/// </summary>
 		private ASTNode ParseUnaryNot()
 		{
@@ -175,9 +176,12 @@ namespace SelmeTix.Installation.Conditional
 			}
 			if (token.ID == TokenID.Not) {
 				ReadTokenSkipWhiteSpace();
-				// '!' applies to the whole expression that follows. For example, !a == b parses as
-				// !(a == b).
-				return new ASTUnaryNode(ASTNodeID.Not, token, ParseExpression());
+				// '!' binds tighter than any comparison. For example, !a == b parses as (!a) == b.
+				ASTNode operand = ParseUnaryNot();
+				if (operand == null) {
+					return null;
+				}
+				return new ASTUnaryNode(ASTNodeID.Not, token, operand);
 			}
 			return ParseFactor();
 		}

@@ -20,12 +20,36 @@ namespace SelmeTix.Tests.Installation
         [InlineData("($(Level) == 'a'", "Missing closing ')' parenthesis.")]
         [InlineData("$(Level) ? 1 2", "Expecting ':' but instead got '2'.")]
         [InlineData("== 1", "Unexpected token '=='. An expression must start with either a left parenthesis, a constant, or a variable.")]
+        [InlineData("1 == 1 && !", "")]
         public void ReportsAMalformedCondition(string condition, string error)
         {
             ConditionalExpression expression = Parse(condition);
 
             Assert.False(expression.IsValidExpression);
             Assert.Equal(error, expression.Errors.Select(e => e.Message).FirstOrDefault() ?? "");
+        }
+
+        [Theory]
+        [InlineData("(2>1)", true)]
+        [InlineData("!0 && 0", false)]
+        public void BindsNumbersAndNegationTightly(string condition, bool expected)
+        {
+            ConditionalExpression expression = Parse(condition);
+
+            Assert.True(expression.IsValidExpression, string.Join("\n", expression.Errors.Select(e => e.Message)));
+            Assert.Equal(expected, expression.Execute(null));
+        }
+
+        [Fact]
+        public void AReusedParserForgetsTheErrorsOfAnEarlierCondition()
+        {
+            var parser = new ExpressionParser();
+            Assert.False(parser.Parse(new MemoryStream(Encoding.UTF8.GetBytes("== 1"))).IsValidExpression);
+
+            ConditionalExpression expression = parser.Parse(new MemoryStream(Encoding.UTF8.GetBytes("1 == 1")));
+
+            Assert.Empty(expression.Errors);
+            Assert.True(expression.Execute(null));
         }
 
         [Fact]
