@@ -173,16 +173,24 @@ namespace SelmeTix.Installation
                             FileShare.Read | FileShare.Delete);
                     
                     sw = new StreamEntry(path, tempStream);
-                    // The entry is cached before decompression, so if CopyTo throws, the slot
-                    // keeps a partly filled temp file.
-                    m_entryStreams[index] = sw;
 
-                    using (GZipStream uncompressor = new GZipStream(
-                            new ChildStream(m_baseStream, m_baseStream.Position, entry.CompressedFileSize, true),
-                            CompressionMode.Decompress))
+                    try
                     {
-                        uncompressor.CopyTo(tempStream);
+                        using (GZipStream uncompressor = new GZipStream(
+                                new ChildStream(m_baseStream, m_baseStream.Position, entry.CompressedFileSize, true),
+                                CompressionMode.Decompress))
+                        {
+                            uncompressor.CopyTo(tempStream);
+                        }
                     }
+                    catch
+                    {
+                        // A partly filled temp file is deleted, not cached, so the next request
+                        // decompresses the entry again.
+                        sw.Dispose();
+                        throw;
+                    }
+                    m_entryStreams[index] = sw;
 
                     tempStream.Flush();
                     // Rewinds so the caller reads from the start of the decompressed data.

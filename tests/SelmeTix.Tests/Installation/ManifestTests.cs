@@ -181,6 +181,7 @@ namespace SelmeTix.Tests.Installation
                 package.Seek((long)header.ManifestSize - 2, SeekOrigin.Current);
 
                 FileTable table = FileTable.Deserialize(rdr);
+                long fileData = package.Position;
                 Assert.Equal(new[] { "app.sh", "readme.txt" }, table.Select(e => e.FileName).OrderBy(n => n));
                 foreach (FileTableEntry entry in table)
                 {
@@ -189,6 +190,12 @@ namespace SelmeTix.Tests.Installation
                     Assert.True(table.UnpackFileToStreamByName(contents, entry.NameHashCode));
                     Assert.Equal(File.ReadAllBytes(Path.Combine(m_dir, entry.FileName)), contents.ToArray());
                 }
+
+                // An entry whose data is corrupt fails each time it is opened, never with the
+                // partial result of an earlier try.
+                package.GetBuffer()[fileData] ^= 0xFF;
+                Assert.ThrowsAny<Exception>(() => table.OpenStreamByIndex(0));
+                Assert.ThrowsAny<Exception>(() => table.OpenStreamByIndex(0));
             }
         }
     }
