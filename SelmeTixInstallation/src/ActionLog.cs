@@ -586,8 +586,8 @@ namespace SelmeTix.Installation
                         result = entry.Action.Execute(context);
                     }
 
-                    // The flags are cleared only on success. On failure they stay set, so a later
-                    // rollback attempt still sees the action as complete.
+                    // The flags are cleared and the pointer rotates only on success. On failure
+                    // they stay as they are, so a later rollback attempt retries this action.
                     if (InstallationUtil.IsErrorCodeSuccess(result.Result))
                     {
                         // Since we undone the action, we would still like to eventually redo the action,
@@ -600,13 +600,13 @@ namespace SelmeTix.Installation
                         m_writer.Write(entry.IsComplete);
                         m_writer.Write(entry.IsValidated);
                         m_writer.Flush();
+
+                        // Skip back to the IsExecute byte of the current action entry
+                        m_writer.Seek(-ActionSize, SeekOrigin.Current);
+
+                        // Note that we are decrementing current action after making SURE we began execution of this action, which may interrupt IO.
+                        --m_currentAction;
                     }
-
-                    // Skip back to the IsExecute byte of the current action entry
-                    m_writer.Seek(-ActionSize, SeekOrigin.Current);
-
-                    // Note that we are decrementing current action after making SURE we began execution of this action, which may interrupt IO.
-                    --m_currentAction;
                 }
                 catch(Exception e)
                 {

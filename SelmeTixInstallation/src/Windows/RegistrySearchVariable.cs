@@ -13,7 +13,8 @@ namespace SelmeTix.Installation.Windows
 		#region Properties
 		private RegistryHive Hive { get; set; }
 		private string Key { get; set; }
-		private string Value { get; set; }
+		private string Value { get; set; } = "";
+		private string ValueName { get; set; }
 		private bool Win64 { get; set; }
 		private RegistrySearchVariableResultType ResultType { get; set; }
 		private bool ExpandEnvironmentVariables { get; set; }
@@ -45,7 +46,7 @@ namespace SelmeTix.Installation.Windows
 			ID = id;
 			Hive = hive;
 			Key = key;
-			Value = value;
+			ValueName = value;
 			Win64 = win64;
 			ResultType = resultType;
 			ExpandEnvironmentVariables = expandEnvironmentVariables;
@@ -57,7 +58,7 @@ namespace SelmeTix.Installation.Windows
 			try
 			{
 				engine.Logger.WriteInfo(string.Format("Executing registry search for variable '{0}' with key '{1}' and value name '{2}'.",
-						ID, Key, Value ?? "(Default)"));
+						ID, Key, ValueName ?? "(Default)"));
 
 				// Win64 picks the 64-bit or 32-bit registry view, so one key path can give
 				// different results on 64-bit Windows.
@@ -68,12 +69,12 @@ namespace SelmeTix.Installation.Windows
 					// Key does not exist.
 					if (key == null)
 						Value = ResultType == RegistrySearchVariableResultType.Exists ? "False" : "";
-					else if (!string.IsNullOrWhiteSpace(Value))
+					else if (!string.IsNullOrWhiteSpace(ValueName))
 					{
 						// A sentinel object tells a missing value apart from one that exists but
 						// is empty.
 						object doesntExistObj = new object();
-						object val = key.GetValue(Value, doesntExistObj,
+						object val = key.GetValue(ValueName, doesntExistObj,
 							ExpandEnvironmentVariables ? RegistryValueOptions.None :
 							RegistryValueOptions.DoNotExpandEnvironmentNames);
 						if (val == doesntExistObj)

@@ -11,8 +11,10 @@ using Microsoft.CSharp;
 using Microsoft.Win32;
 using SelmeTix.Installation;
 using SelmeTix.Installation.Actions;
+using SelmeTix.Installation.Actions.Windows;
 using SelmeTix.Installation.Conditional;
 using SelmeTix.Installation.Manifest;
+using SelmeTix.Installation.Manifest.Windows;
 using SelmeTix.Installation.Windows;
 using SelmeTix.Tests.Installer;
 using SelmeTix.WebFrontend.Models;
@@ -193,6 +195,14 @@ namespace SelmeTix.Tests.Installation
             using (ProductInstallationRegistry product = registry.OpenProductRegistry(0, FileAccess.Read))
             {
                 Assert.Equal(File.ReadAllBytes(package), File.ReadAllBytes(product.GetPathToPackageInCache(new Version(1, 0))));
+
+                // The installed tool's path also goes into a multi-string value, as its one string.
+                IInstallationEngine engine = Open(package);
+                using ((IDisposable)engine)
+                {
+                    var action = new UninstallPathRegistryKeyValue(RegistryHive.CurrentUser, UninstallKey, "Paths", RegistryValueKind.MultiString, "/pid:0 /repair");
+                    Assert.Equal(MSIErrorCodes.Success, action.Execute(new InstallationContext(engine, product, null, CancellationToken.None)).Result);
+                }
             }
             using (RegistryKey key = Registry.CurrentUser.OpenSubKey(UninstallKey))
             {
@@ -200,6 +210,7 @@ namespace SelmeTix.Tests.Installation
                 Assert.Equal("1.0.0.0", key.GetValue("DisplayVersion"));
                 Assert.Equal(m_installDir, key.GetValue("InstallLocation"));
                 Assert.Equal(Path.Combine(ProductDir, "app.sh") + " /pid:0 /uninstall", key.GetValue("UninstallString"));
+                Assert.Equal(new[] { Path.Combine(ProductDir, "app.sh") + " /pid:0 /repair" }, key.GetValue("Paths"));
             }
         }
 
@@ -333,6 +344,24 @@ namespace SelmeTix.Tests.Installation
             Assert.Equal(runs, File.Exists(Path.Combine(m_dir, "ran.txt")));
         }
 
+        [Fact]
+        public void ARegistrySearchRunAgainLooksUpTheSameValueName()
+        {
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(SearchKey))
+            {
+                key.SetValue("Channel", "beta");
+            }
+            var search = new RegistrySearchVariable("Channel", RegistryHive.CurrentUser, SearchKey, "Channel", false, RegistrySearchVariableResultType.Value, false);
+            IInstallationEngine engine = Open(Build(Product()));
+            using ((IDisposable)engine)
+            {
+                Assert.True(search.Execute(engine));
+                Assert.True(search.Execute(engine));
+            }
+
+            Assert.Equal("beta", ((IReadOnlyInstallationVariable)search).Value);
+        }
+
         /// <summary>
         /// SelmeTixInstall.exe killed while the ExePackage runs leaves its action log; the repair
         /// resumes from it with the logged variables, a registry search's value among them.
@@ -400,6 +429,19 @@ namespace SelmeTix.Tests.Installation
                 {
                     Assert.True(log.Initialize(features, components, actions, true));
                     Assert.Equal(2, log.CurrentActionIndex);
+                }
+
+                // Rolling back an uninstall executes the action again. While that fails, the
+                // pointer stays on the action, so a later attempt retries it.
+                var value = new SetRegistryKeyValueAction(RegistryHive.CurrentUser, SearchKey, "Mode", "full", RegistryValueKind.String);
+                using (ActionLog log = ActionLog.Create(InstallationType.Uninstall, path + ".uninstall", new Version(1, 2), variables, features, components))
+                {
+                    Assert.Equal(MSIErrorCodes.Success, log.PerformAction(false, value, context).Result);
+                    Assert.NotEqual(MSIErrorCodes.Success, log.UndoCurrentAction(context).Result);
+                    Assert.Equal(0, log.CurrentActionIndex);
+                    Registry.CurrentUser.CreateSubKey(SearchKey).Dispose();
+                    Assert.Equal(MSIErrorCodes.Success, log.UndoCurrentAction(context).Result);
+                    Assert.Equal(-1, log.CurrentActionIndex);
                 }
             }
         }

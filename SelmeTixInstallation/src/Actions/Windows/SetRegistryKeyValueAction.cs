@@ -15,7 +15,7 @@ namespace SelmeTix.Installation.Actions.Windows
         string m_keyPath;
         string m_valueName;
         protected object m_value;
-        RegistryValueKind m_valueKind;
+        protected RegistryValueKind m_valueKind;
 
         public ushort ActionID
         {

@@ -102,8 +102,8 @@ namespace SelmeTix.Installation.Actions.Windows
             }
 
             // The value is filled in at execution time because the path is only known after the
-            // tool is installed.
-            this.m_value = new_path;
+            // tool is installed. A multi-string value holds it as its only string.
+            this.m_value = this.m_valueKind == RegistryValueKind.MultiString ? (object)new string[] { new_path } : new_path;
 
             return base.Execute( context );
         }
