@@ -13,7 +13,7 @@ namespace SelmeTix.Installation.Conditional
 		/// Errors of the current parse. Each Parse call starts a new list and hands it to the
 		/// ConditionalExpression it creates.
 		/// </summary>
-		private List<ParsingError> m_errors = new List<ParsingError>();
+		private List<ParsingError> m_errors;
 		/// <summary>
 		/// One lexer is reused for every Parse call, and Reset disposes the reader left from the
 		/// previous stream.
